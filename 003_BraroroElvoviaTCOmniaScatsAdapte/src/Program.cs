@@ -1,0 +1,15 @@
+using System;
+using System.Threading.Tasks;
+using Braroro.Elvovia.TC.Libs.MicroserviceChassis;
+
+namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
+{
+    public static class Program
+    {
+        public static async Task Main()
+        {
+            // Hosting and the service lifetime are handed to the chassis with this factory.
+            await ServiceProgram.Main(DependencyFactory.Instance);
+        }
+    }
+}
