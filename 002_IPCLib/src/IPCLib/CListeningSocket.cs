@@ -105,8 +105,8 @@ namespace IPCLib
 				// The accepted socket replaces any previous socket of the matched connection.
 				ConnRemota.pSocket = new CServerSocket(ConnRemota, 2048);
 				ConnRemota.pSocket.m_Socket = accepted;
-				// Status becomes 'z' on success and 'C' on failure, with ContaUP counting the
-				// failed attempts.
+				// Init returns false on success, as CClientSocket.Init does: status 'C', with
+				// ContaUP counting the ups; 'z' on failure.
 				bool bRet = ((CServerSocket)ConnRemota.pSocket).Init();
 				if(bRet)
 				{
