@@ -1097,10 +1097,10 @@ namespace IPCLib
                     else
                     {
                         // With a mail name present, the mail field and the payload are copied
-                        // together from offset 100, behind a one-byte length that counts itself.
-                        // For a 150-byte mail this gives 51, or 49 when the peer-port check is
-                        // off.
-                        len = iRet - 100 + 1;
+                        // together from offset 100, behind a one-byte length that counts itself,
+                        // STX and ETX. For a 150-byte mail this gives 51, or 49 when the peer-port
+                        // check is off.
+                        len = iRet - 100 + 1 + pos;
                         // When the peer port is not checked, bytes 110-111 of the mail field are
                         // squeezed out by shifting the rest of the buffer down two places, and the
                         // sent length shrinks to match.
@@ -1123,6 +1123,7 @@ namespace IPCLib
                             }
                             vTemp.CopyTo(tcp_mail.Buffer, 0);
                         }
+                        System.Array.Copy(tcp_mail.Buffer, 100, buf, 1 + pos, len - 1 - pos);
                         if (vC.iEtx != -1)
                         {
                             buf[len++] = (byte)vC.iEtx;
@@ -1130,7 +1131,6 @@ namespace IPCLib
                         // This single length byte wraps past 255, so longer messages in this
                         // format carry a truncated length.
                         buf[pos] = (byte)len;
-                        System.Array.Copy(tcp_mail.Buffer, 100, buf, 1 + pos, len - 1);
                     }
                 }
                 Postino.Invio_MAIL(vC.m_iMail, len, buf);
@@ -1204,11 +1204,11 @@ namespace IPCLib
                     char status = vC.Status;
                     if (status == 'C')
                     {
-                        if (this.SendData(vMsg, len, vC.m_strAlias, strMail) > 0) iRet++;
+                        if (this.SendData(vMsg, len, vC.m_strAlias, strMail) >= 0) iRet++;
                     }
                     else if (status == 'w')
                     {
-                        if (this.SendData(vMsg, len, vC.m_strAlias, strMail) > 0) iRet++;
+                        if (this.SendData(vMsg, len, vC.m_strAlias, strMail) >= 0) iRet++;
                     }
                 }
             }
