@@ -53,9 +53,15 @@ namespace IPCLib
         private List<string> LeggoRighe()
         {
             List<string> righe = new List<string>();
-            if (File.Exists(path))
+            try
             {
                 righe.AddRange(File.ReadAllLines(path));
+            }
+            catch (FileNotFoundException)
+            {
+            }
+            catch (DirectoryNotFoundException)
+            {
             }
             return righe;
         }
