@@ -16,6 +16,17 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib
     public static class ScatsUtils
     {
         /// <summary>
+        /// Index of the type byte in a frame, after the 2-byte length.
+        /// </summary>
+        public const int CommandOffset = 2;
+
+        /// <summary>
+        /// Added to the data length by the site graphics record loop, whose bound is then
+        /// data length + 8 - 6 (the index after status and site id): the end of the frame.
+        /// </summary>
+        public const int SenderTerminalIdLength = 8;
+
+        /// <summary>
         /// Reads the big-endian 2-byte length prefix; the value counts the type byte plus the body,
         /// not the prefix itself, so a whole frame is this value + 2 bytes.
         /// </summary>
@@ -620,7 +631,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib
         /// Reverses GetSiteExternalId. Text that is not numeric throws, and values above 65535 wrap
         /// in the ushort cast.
         /// </summary>
-        public static ushort GetSiteIdFromExternalId(string siteExternalId)
+        public static ushort GetSiteIdFromExternalId(this string siteExternalId)
         {
             return (ushort)Int32.Parse(siteExternalId.Replace("site-", ""));
         }

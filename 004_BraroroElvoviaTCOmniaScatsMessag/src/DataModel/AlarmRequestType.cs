@@ -7,6 +7,10 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.DataModel
   {
     DisconnectFromAlarmManager = 0x00,
     ConnectToAlarmManager = 0x01,
+    /// <summary>
+    /// Marks the last type that concerns all alarms; the types above it name alarm ids.
+    /// </summary>
+    LastChangedAllAlarms = ConnectToAlarmManager,
     AcknowledgeAlarm = 0x02,
     HideAlarm = 0x03,
     ShowAlarm = 0x05,

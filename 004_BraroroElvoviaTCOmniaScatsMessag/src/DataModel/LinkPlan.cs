@@ -77,7 +77,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.DataModel
         {
             // An existing plan keeps its own action type and removeAction is then ignored; the
             // flag only applies when a new plan is created.
-            var action = plan != null ? plan.ActionType : removeAction ? LinkPlanActionType.RemoveLinkPlan : LinkPlanActionType.SetLinkPlan;
+            var action = plan != null ? plan.ActionType : removeAction ? LinkPlanActionType.RemoveLinkPlanLock : LinkPlanActionType.SetLinkPlan;
 
             if (plan == null) plan = new LinkPlan();
 

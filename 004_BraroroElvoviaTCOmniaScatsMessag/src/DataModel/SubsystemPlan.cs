@@ -56,7 +56,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.DataModel
         {
             // An existing plan keeps its action type and removeAction only applies when a new plan
             // is created.
-            var action = plan != null ? plan.ActionType : removeAction ? SubsystemPlanActionType.RemoveSubsystemPlan : SubsystemPlanActionType.SetSubsystemPlan;
+            var action = plan != null ? plan.ActionType : removeAction ? SubsystemPlanActionType.RemoveSubsystemPlanLock : SubsystemPlanActionType.SetSubsystemPlan;
 
             if (plan == null) plan = new SubsystemPlan();
 
