@@ -360,7 +360,8 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib
                 + ((uint)(dateTime.Second / 2) << 16   )
                 + ((uint)dateTime.Minute << 21   )
                 + ((uint)dateTime.Hour << 27   );
-            return UintToDoubleWordBytes(value);
+            // The words are swapped so the date goes first, where DoubleWordToDataTime reads it.
+            return UintToDoubleWordBytes(value << 16 | value >> 16);
         }
 
         /// <summary>
@@ -510,7 +511,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib
 
         /// <summary>
         /// xxx.xxx.xxx.xxx where xxx - number from range [0-255]
-        /// Each next byte is incremented by 46 characters different from "."
+        /// Each next byte is preceded by "."
         /// </summary>
         /// <param name="message"></param>
         /// <param name="position"></param>
@@ -521,11 +522,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib
             string ip = "";
             for (int i = position; i < (position + 4); i++)
             {
-                if (message[i] == 0)
-                {
-                    break;
-                }
-                ip += (i == position ? message[i] : (message[i] + 46)).ToString();
+                ip += (i == position ? "" : ".") + message[i];
             }
             positionToIncrement = position + 4;
             return ip;

@@ -23,9 +23,9 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
 
             Timestamp = ScatsUtils.WordBytesToTimeStamp(response, nextIndex, out nextIndex);
 
-            // Bit 15 of the word after the timestamp is read once and applies to every record in
-            // the message.
-            bool extendedTagFlag = ScatsUtils.BitToBool(ScatsUtils.WordBytesToUshort(response, nextIndex), 15);
+            // Bit 15 of the timestamp word (XT) is read once and applies to every record in the
+            // message.
+            bool extendedTagFlag = ScatsUtils.BitToBool(ScatsUtils.WordBytesToUshort(response, 4), 15);
 
             Tags = new List<SiteTag>();
             ushort messageDataLength = ScatsUtils.GetMessageDataLength(response, 0);

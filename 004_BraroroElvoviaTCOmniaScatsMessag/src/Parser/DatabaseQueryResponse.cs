@@ -43,7 +43,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
             else if (ResponseType == QueryResponseType.SqlErrorMessage)
             {
                 ushort messageDataLength = ScatsUtils.GetMessageDataLength(response, 0);
-                this.SqlErrorMessage = ScatsUtils.BytesToStringWithTrailingZero(response, nextIndex, messageDataLength - nextIndex, out nextIndex);
+                this.SqlErrorMessage = ScatsUtils.BytesToStringWithTrailingZero(response, nextIndex, messageDataLength + 2 - nextIndex, out nextIndex);
             }
         }
     }

@@ -38,15 +38,17 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
                     var detector = new StationDetector();
                     // A word value of 255 marks a faulty detector; any other value is treated as a
                     // reading.
-                    if (ScatsUtils.WordBytesToUshort(response, i, out i) == 255)
+                    ushort detectorData = ScatsUtils.WordBytesToUshort(response, i, out i);
+                    if (detectorData == 255)
                     {
                         detector.IsFaulty = true;
                     }
                     else
                     {
-                        detector.Occupancy = ScatsUtils.BitsToUshort(stationInfos, 0, 10);
-                        detector.Count = ScatsUtils.BitsToUshort(stationInfos, 10, 15);
+                        detector.Occupancy = ScatsUtils.BitsToUshort(detectorData, 0, 10);
+                        detector.Count = ScatsUtils.BitsToUshort(detectorData, 10, 15);
                     }
+                    station.Detectors.Add(detector);
                 }
                 Stations.Add(station);
             }

@@ -345,7 +345,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
                 Zplus = ScatsUtils.BitsToUshort(facilitiesByte, 2, 1),  // 0x04) >> 2
             };
 
-            siteData.SpecialFacilities.Zplus = ScatsUtils.BitsToUshort(facilitiesByte, 3, 1); // 0x08) >> 3;
+            siteData.SpecialFacilities.Zminus = ScatsUtils.BitsToUshort(facilitiesByte, 3, 1); // 0x08) >> 3;
             siteData.SpecialFacilities.ControllerMode = (ControllerMode)ScatsUtils.BitsToUshort(facilitiesByte, 5, 7); // 0xE0) >> 5;
 
             // locks
