@@ -1,0 +1,72 @@
+using System;
+using Braroro.Elvovia.TC.Omnia.ScatsMessageLib;
+using Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser;
+using Xunit;
+using static ScatsMessageLib.Tests.Bytes;
+
+namespace ScatsMessageLib.Tests
+{
+    /// <summary>
+    /// One test per mended slip; each failed before its mend.
+    /// </summary>
+    public class SlipTests
+    {
+        [Fact]
+        public void SpecialFacilitiesBit3IsZminus()
+        {
+            var response = new SiteStatusDataResponse();
+            response.MergeFrom(Frame(MessageType.SiteStatus, "00 64 00 05 02 43 08 00"), ProtocolVersion);
+            var facilities = Assert.Single(response.SiteStatusDataList).SpecialFacilities;
+            Assert.Equal((0, 1), (facilities.Zplus, facilities.Zminus));
+        }
+
+        [Theory]
+        [InlineData("C0 A8 01 0A", "192.168.1.10")]
+        [InlineData("0A 00 00 01", "10.0.0.1")]
+        public void RegionIpAddressIsDottedDecimal(string ip, string expected)
+        {
+            var response = new RegionDetailsResponse();
+            response.MergeFrom(Frame(MessageType.RegionDetails, "03 12 06", Ascii("REG1\0\0"), "00 00", ip, "1F 90"), ProtocolVersion);
+            Assert.Equal(expected, response.IpAddress);
+        }
+
+        [Fact]
+        public void DateTimeDoubleWordRoundTrips()
+        {
+            var dateTime = new DateTime(2024, 5, 6, 7, 8, 10);
+            byte[] request = new EventLogRequest { DateTime = dateTime, TextMessage = "x" }.GetRequestMessage(ProtocolVersion);
+            Assert.Equal(Hex("6C A6 39 05"), request[4..8]);
+            Assert.Equal(dateTime, ScatsUtils.DoubleWordToDataTime(request, 4, out _, DateTimeKind.Unspecified));
+        }
+
+        [Fact]
+        public void SqlErrorMessageIsReadToTheFrameEnd()
+        {
+            var response = new DatabaseQueryResponse();
+            response.MergeFrom(Frame(MessageType.DatabaseQuery, "01 02 02", Ascii("BAD SQL")), ProtocolVersion);
+            Assert.Equal("BAD SQL", response.SqlErrorMessage);
+        }
+
+        [Fact]
+        public void RampMeteringDetectorsAreReadFromTheirWords()
+        {
+            var response = new RampMeteringSystemResponse();
+            response.MergeFrom(Frame(MessageType.RampMetering, "01 09 00 00 05 0A 02 0C 64 00 FF"), ProtocolVersion);
+            var station = Assert.Single(response.Stations);
+            Assert.Equal(5, station.RampControllerSiteId);
+            Assert.Equal(2, station.Detectors.Count);
+            Assert.Equal((100, 3, false), (station.Detectors[0].Occupancy, station.Detectors[0].Count, station.Detectors[0].IsFaulty));
+            Assert.True(station.Detectors[1].IsFaulty);
+        }
+
+        [Fact]
+        public void AnttsExtendedTagFlagComesFromTheTimestampWord()
+        {
+            var response = new AnttsResponse();
+            response.MergeFrom(Frame(MessageType.Antts, "01 88 09 00 05 00 00 00 07 01 02 03 04 05 06 07 08"), ProtocolVersion);
+            var tag = Assert.Single(response.Tags);
+            Assert.Equal((5, 7u), (tag.SiteId, tag.TagId));
+            Assert.Equal(Hex("01 02 03 04 05 06 07 08"), tag.ExtendingTagData);
+        }
+    }
+}
