@@ -16,6 +16,17 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib
     public static class ScatsUtils
     {
         /// <summary>
+        /// Index of the type byte in a frame, after the 2-byte length.
+        /// </summary>
+        public const int CommandOffset = 2;
+
+        /// <summary>
+        /// Added to the data length by the site graphics record loop, whose bound is then
+        /// data length + 8 - 6 (the index after status and site id): the end of the frame.
+        /// </summary>
+        public const int SenderTerminalIdLength = 8;
+
+        /// <summary>
         /// Reads the big-endian 2-byte length prefix; the value counts the type byte plus the body,
         /// not the prefix itself, so a whole frame is this value + 2 bytes.
         /// </summary>
@@ -349,7 +360,8 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib
                 + ((uint)(dateTime.Second / 2) << 16   )
                 + ((uint)dateTime.Minute << 21   )
                 + ((uint)dateTime.Hour << 27   );
-            return UintToDoubleWordBytes(value);
+            // The words are swapped so the date goes first, where DoubleWordToDataTime reads it.
+            return UintToDoubleWordBytes(value << 16 | value >> 16);
         }
 
         /// <summary>
@@ -499,7 +511,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib
 
         /// <summary>
         /// xxx.xxx.xxx.xxx where xxx - number from range [0-255]
-        /// Each next byte is incremented by 46 characters different from "."
+        /// Each next byte is preceded by "."
         /// </summary>
         /// <param name="message"></param>
         /// <param name="position"></param>
@@ -510,11 +522,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib
             string ip = "";
             for (int i = position; i < (position + 4); i++)
             {
-                if (message[i] == 0)
-                {
-                    break;
-                }
-                ip += (i == position ? message[i] : (message[i] + 46)).ToString();
+                ip += (i == position ? "" : ".") + message[i];
             }
             positionToIncrement = position + 4;
             return ip;
@@ -620,7 +628,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib
         /// Reverses GetSiteExternalId. Text that is not numeric throws, and values above 65535 wrap
         /// in the ushort cast.
         /// </summary>
-        public static ushort GetSiteIdFromExternalId(string siteExternalId)
+        public static ushort GetSiteIdFromExternalId(this string siteExternalId)
         {
             return (ushort)Int32.Parse(siteExternalId.Replace("site-", ""));
         }
