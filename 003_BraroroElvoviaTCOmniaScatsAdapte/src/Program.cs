@@ -1,6 +1,6 @@
 using System;
 using System.Threading.Tasks;
-using Braroro.Elvovia.TC.Libs.MicroserviceChassis;
+using Braroro.Elvovia.TC.Libs.WindowsServiceChassis;
 
 namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
 {
@@ -9,7 +9,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
         public static async Task Main()
         {
             // Hosting and the service lifetime are handed to the chassis with this factory.
-            await ServiceProgram.Main(DependencyFactory.Instance);
+            await Task.Run(() => ServiceProgram.Main(DependencyFactory.Instance));
         }
     }
 }

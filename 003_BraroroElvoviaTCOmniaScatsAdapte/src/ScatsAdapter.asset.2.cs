@@ -2,10 +2,8 @@
 
 using Braroro.Elvovia.TC.Libs.Abstractions;
 using Braroro.Elvovia.TC.Libs.Abstractions.Extensions;
-using Braroro.Elvovia.TC.Libs.Abstractions.Helper;
 using Braroro.Elvovia.TC.Libs.Abstractions.Logging;
 using Braroro.Elvovia.TC.Libs.DataModels;
-using Braroro.Elvovia.TC.Libs.MicroserviceChassis;
 using Braroro.Elvovia.TC.Libs.Rest.OAuth2;
 using Braroro.Elvovia.TC.Libs.StatusMap;
 using Braroro.Elvovia.TC.Omnia.ScatsAdapter.Config;
@@ -19,7 +17,6 @@ using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using Braroro.Elvovia.TC.Omnia.ScatsAdapter.Model;
 
 #endregion
 
@@ -50,7 +47,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                 Logger.Info($"{siteToAlign.Count} ready for Asset alignment");
 
                 //Get all scats asset
-                var scatsAssets = statusMap.Asset.GetAll(AssetType.Intersection).Where(x => x.SystemUid.ToLower() == config.OmniaSystemUid).ToDictionary(x => x.Code, x => x);
+                var scatsAssets = statusMap.Asset.GetAll(AssetType.TrafficLightController).Where(x => x.SystemUid.ToLower() == config.OmniaSystemUid).ToDictionary(x => x.Code, x => x);
 
                 List<Asset> newScatsAssets = new List<Asset>();
                 List<Asset> updateScatsAssets = new List<Asset>();
@@ -96,7 +93,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                     ExternalId = ScatsUtils.GetSiteExternalId(siteId),
                     SystemUid = config.OmniaSystemUid,
                     Category = AssetCategoryType.DeviceController,
-                    Type = AssetType.Intersection,
+                    Type = AssetType.TrafficLightController,
                     LastUpdate = Clock.Now,
 
                 };
@@ -201,7 +198,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                 if (tablerecs.IsNullOrEmpty())
                     return;
                 //Get all scats asset
-                var assetManagerAssets = statusMap.Asset.GetAll(AssetType.Intersection).Where(x => x.SystemUid.ToLower() == config.OmniaSystemUid).ToList();
+                var assetManagerAssets = statusMap.Asset.GetAll(AssetType.TrafficLightController).Where(x => x.SystemUid.ToLower() == config.OmniaSystemUid).ToList();
 
 
 

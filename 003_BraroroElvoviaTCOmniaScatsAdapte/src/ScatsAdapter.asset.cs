@@ -16,9 +16,9 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
 		/// </summary>
 		private Libs.DataModels.AssetType[] _managedAssetTypes = new Libs.DataModels.AssetType[]
 		{
-			Libs.DataModels.AssetType.tlc,
-			Libs.DataModels.AssetType.tc,
-			Libs.DataModels.AssetType.tlcgroup,
+			Libs.DataModels.AssetType.TrafficDetector,
+			Libs.DataModels.AssetType.SignalGroup,
+			Libs.DataModels.AssetType.Phase,
 		};
 
 		private System.Collections.Concurrent.ConcurrentDictionary<int, string> _dictRegions;
@@ -80,6 +80,19 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
 		private bool _isProxyConnectedToScats = false;
 
 		public static string OmniaDataSource;
+
+		/// <summary>
+		/// Folder of ScatsSites.log and ScatsAssets.log, ending in a path separator.
+		/// </summary>
+		public static string LogPath;
+
+		/// <summary>
+		/// True during the first asset alignment since start.
+		/// </summary>
+		public static bool FirstAlign = true;
+
+		private readonly static object _lockIncidentPlan = new object();
+		private readonly static object _lockLogAssets = new object();
 
 		SingleToken _tokenSignalFeedback = null;
 
@@ -275,6 +288,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
 		/// </summary>
 		private void AskAssetData(System.Threading.CancellationTokenSource token)
 		{
+			FirstAlign = !_lastAssetAlignmentPerformed.HasValue;
 			_lastAssetAlignmentPerformed = DateTime.Now;
 			ResetSites();
 
@@ -435,9 +449,9 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
 				{
 					Libs.Abstractions.Logging.Logger.Warn($"Insert of {asset.Type.ToString()} \"{asset.ExternalId}\" failed: {status.ToString()}");
 				}
-				GetAgent(Libs.DataModels.AssetType.tc).Remove(asset);
-				GetAgent(Libs.DataModels.AssetType.tlc).Remove(asset);
-				GetAgent(Libs.DataModels.AssetType.tlcgroup).Remove(asset);
+				GetAgent(Libs.DataModels.AssetType.SignalGroup).Remove(asset);
+				GetAgent(Libs.DataModels.AssetType.TrafficDetector).Remove(asset);
+				GetAgent(Libs.DataModels.AssetType.Phase).Remove(asset);
 			}
 		}
 
@@ -492,7 +506,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
 
 			// A pending response carries the column names, which are kept in queryFields; the rows
 			// come in later DatabaseQuery responses.
-			if (requestResponse.ResponseType == ScatsMessageLib.DataModel.QueryResponseType.RequestIsPending)
+			if (requestResponse.ResponseType == ScatsMessageLib.DataModel.QueryResponseType.ColumnHeadings)
 			{
 				queryFields = new string[requestResponse.Result.Length];
 				for (int i = 0; i < requestResponse.Result.Length; i++)
@@ -502,7 +516,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
 			}
 			else
 			{
-				if (requestResponse.ResponseType == ScatsMessageLib.DataModel.QueryResponseType.DatabaseQuery)
+				if (requestResponse.ResponseType == ScatsMessageLib.DataModel.QueryResponseType.Success)
 				{
 					if (queryResponse == null)
 					{
@@ -554,7 +568,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
 			((ScatsMessageLib.Parser.ScatsResponse)siteGraphicsResponse).MergeFrom(message, this.config.SCATSProtocol.Version);
 			// Only ResponseOK responses are stored and forwarded; anything else is dropped without
 			// logging.
-			if (siteGraphicsResponse.Status != ScatsMessageLib.DataModel.SiteGraphicsResponseStatus.ResponseOK)
+			if (siteGraphicsResponse.Status != ScatsMessageLib.DataModel.SiteGraphicsResponseStatus.OK)
                 return;
 			if ((config.LogSite == -1) || (config.LogSite == siteGraphicsResponse.SiteId))
 			{
@@ -576,9 +590,9 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
 				_dictSites[siteGraphicsResponse.SiteId] = ssm;
             }
 
-			GetAgent(Libs.DataModels.AssetType.tc).Send(siteGraphicsResponse);
-			GetAgent(Libs.DataModels.AssetType.tlc).Send(siteGraphicsResponse);
-			GetAgent(Libs.DataModels.AssetType.tlcgroup).Send(siteGraphicsResponse);
+			GetAgent(Libs.DataModels.AssetType.SignalGroup).Send(siteGraphicsResponse);
+			GetAgent(Libs.DataModels.AssetType.TrafficDetector).Send(siteGraphicsResponse);
+			GetAgent(Libs.DataModels.AssetType.Phase).Send(siteGraphicsResponse);
 			// Site logging runs on a separate task so it does not hold up the thread that
 			// processes messages.
 			System.Threading.Tasks.Task.Run(() =>

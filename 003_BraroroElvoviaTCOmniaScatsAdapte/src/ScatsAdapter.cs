@@ -19,6 +19,8 @@ using Unosquare.Swan;
 
 namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
 {
+    using CommandType = Braroro.Elvovia.TC.Libs.DataModels.CommandType;
+
     public partial class ScatsAdapter : HostedServiceBase
     {
         private AlarmCollection GetAlarmCollection(SiteStatusDataResponse response, DateTime receiveDate)
@@ -31,7 +33,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                 if (site.SiteStatus == null || site.SiteStatus.AlarmDetails == null)
                     continue;
                 var siteExternalId = ScatsUtils.GetSiteExternalId(site.SiteId);
-                var asset = statusMap.Asset.Get(new AssetExternalKey(siteExternalId, config.OmniaSystemUid, AssetType.Intersection));
+                var asset = statusMap.Asset.Get(new AssetExternalKey(siteExternalId, config.OmniaSystemUid, AssetType.TrafficLightController));
                 // Without a known intersection asset no alarm can be associated; the site's stored
                 // state is left untouched until an asset exists.
                 if (asset?.Uid == null)
@@ -226,8 +228,8 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                         newCmd.Parameters = new List<Parameter>()
                         {
                             new Parameter { Key = "INCIDENT_PLAN_ID", Value = entry.Key },
-                            new Parameter { Key = IncidentPlanType.IN_USE.ToString(), Value = _dictIncidentPlanIdToActions[entry.Key].Item1.ToString() },
-                            new Parameter { Key = IncidentPlanType.OUT_USE.ToString(), Value = _dictIncidentPlanIdToActions[entry.Key].Item2.ToString() },
+                            new Parameter { Key = IncidentPlanType.ON_ACTION.ToString(), Value = _dictIncidentPlanIdToActions[entry.Key].Item1.ToString() },
+                            new Parameter { Key = IncidentPlanType.OFF_ACTION.ToString(), Value = _dictIncidentPlanIdToActions[entry.Key].Item2.ToString() },
                             new Parameter { Key = "ACTIVE", Value = "OFF" }
                         };
 
@@ -335,14 +337,14 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
             Logger.Debug("Incident plan response received --> session number=\"" + recp.Session + "\", response type=\"" +
                                    recp.ResponseType + "\" ");
 
-            if (recp.ResponseType == IncidentPlanResponseType.Data)
+            if (recp.ResponseType == IncidentPlanResponseType.PlanData)
             {
                 foreach (IncidentPlan ip in recp.IncidentPlanList)
                 {
                     FileLogger.Write($"Incident Plan data --> id={ip.IncidentPlanId} name='{ip.IncidentPlanName}'\nstatus:\n{ip.Status.Stringify()}'", "SCATS_INCIDENT_PLAN");
                 }
             }
-            else if (recp.ResponseType == IncidentPlanResponseType.Status)
+            else if (recp.ResponseType == IncidentPlanResponseType.StatusUpdate)
             {
                 foreach (IncidentPlan ip in recp.IncidentPlanList)
                 {

@@ -1,17 +1,17 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Braroro.Elvovia.TC.Libs.Abstractions;
 using Braroro.Elvovia.TC.Libs.Abstractions.Extensions;
 using Braroro.Elvovia.TC.Libs.Abstractions.Logging;
 using Braroro.Elvovia.TC.Libs.Abstractions.ServiceHosting;
-using Braroro.Elvovia.TC.Libs.Abstractions.Utils;
-using Braroro.Elvovia.TC.Libs.DataAccess;
 using Braroro.Elvovia.TC.Libs.DataModels;
-using Braroro.Elvovia.TC.Libs.DataModels.StaticData;
 using Braroro.Elvovia.TC.Libs.Messaging;
 using Braroro.Elvovia.TC.Libs.PubSub;
 using Braroro.Elvovia.TC.Libs.StatusMap;
@@ -29,6 +29,247 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
     /// </summary>
     public partial class ScatsAdapter : HostedServiceBase
     {
+        /// <summary>
+        /// Seconds without any SCATS message after which the watchdog holds the proxy disconnected.
+        /// </summary>
+        private const int WatchDogTimeoutSeconds = 300;
+
+        public ScatsAdapter(Agents.ISiteStatusAgent siteStatusCommunicator,
+            Braroro.Elvovia.Libs.DependencyInjection.IDependencyResolver dependencyResolver,
+            Parser.ICommandMessageParser commandMessageParser,
+            IMessageBroker messageBroker,
+            Braroro.Elvovia.Libs.Serialization.IJsonSerializer jsonSerializer,
+            IScatsAdapterConfig config,
+            IStatusMap statusMap,
+            Libs.Abstractions.Util.ICrypter security)
+        {
+            this.siteStatusCommunicator = siteStatusCommunicator;
+            this.dependencyResolver = dependencyResolver;
+            this.commandMessageParser = commandMessageParser;
+            this.messageBroker = messageBroker;
+            this.jsonSerializer = jsonSerializer;
+            this.config = config;
+            this.statusMap = statusMap;
+            this._security = security;
+
+            _dictRegions = new ConcurrentDictionary<int, string>();
+            _dictTlcCodes = new Dictionary<int, int>();
+            _dictIncidentPlanToGroup = new Dictionary<int, int>();
+            _dictActiveGroups = new Dictionary<int, int>();
+            _dictActiveIncidents = new Dictionary<int, DateTime>();
+            _signalGroupDataDictionary = new ConcurrentDictionary<int, DateTime>();
+
+            _tokenTaskWatchDog = new SingleToken();
+            _tokenTaskLogStatus = new SingleToken();
+            _tokenTaskDateAndTime = new SingleToken();
+            _tokenSiteStatus = new SingleToken();
+            _tokenRequestAnagraphic = new SingleToken();
+            _tokenTaskDetectorCount = new SingleToken();
+            _tokenTaskOmniaAssetUpdater = new SingleToken();
+            _tokenSignalFeedback = new SingleToken();
+            _tokenTaskIncidentPlans = new SingleToken();
+        }
+
+        /// <summary>
+        /// Listens on every incoming topic and starts the tasks the settings ask for.
+        /// </summary>
+        protected override void OnStart()
+        {
+            OmniaDataSource = config.OmniaDataSource;
+            LogPath = config.LogPath;
+            if (!string.IsNullOrEmpty(LogPath))
+            {
+                Directory.CreateDirectory(LogPath);
+            }
+
+            foreach (var topic in config.MessageBrokerIncomingTopics)
+            {
+                messageBroker.Subscribe(topic, OnMessageReceived);
+                Logger.Info("Listening on " + topic);
+            }
+
+            TaskWatchDog();
+            TaskLogStatus();
+            TaskQueryForAssetData();
+            TaskOmniaAssetUpdater();
+            TaskDateAndTime();
+
+            if (config.EnableLiveData)
+            {
+                TaskSiteStatus();
+                TaskSignalFeedback();
+            }
+
+            if (config.EnableMeasurementData)
+            {
+                TaskDetectorCount();
+            }
+
+            if (config.AlignIncidentPlans)
+            {
+                TaskAlignIncidentPlans();
+                TaskRemoveIncidentPlans();
+                LoadFromDB();
+                EnableIncidentManager();
+            }
+        }
+
+        protected override void OnStop()
+        {
+            StopAllTasks();
+        }
+
+        /// <summary>
+        /// Hands each message of an incoming topic to its handler by its type: SCATS frames from the
+        /// proxy, OMNIA commands and the asset manager's replies.
+        /// </summary>
+        private void OnMessageReceived(object message)
+        {
+            switch (message)
+            {
+                case ScatsMessageContainer container:
+                    ProcessScatsMessage(container.Data);
+                    break;
+                case List<Command> commands:
+                    StartStopSignalFeedback(commands);
+                    SendSiteStatusRequest(commands);
+                    break;
+                case Response response:
+                    foreach (var asset in response.Content?.Items ?? new List<Asset>())
+                    {
+                        ResponseReceived(response.Status, asset);
+                    }
+                    break;
+                default:
+                    Logger.Warn($"Message of type {message?.GetType()} not handled");
+                    break;
+            }
+        }
+
+        private void ProcessScatsMessage(byte[] message)
+        {
+            if (message == null || message.Length < 3)
+            {
+                Logger.Warn("SCATS message without a header dropped");
+                return;
+            }
+
+            _lastScatsMessageReceived = DateTime.Now;
+            if (!_isProxyConnectedToScats)
+            {
+                _isProxyConnectedToScats = true;
+                Logger.Info("SCATS proxy connected");
+
+                // The request tasks start over, so that SCATS gets the date, the site status
+                // subscription and the detector count request at once.
+                TaskDateAndTime();
+                if (config.EnableLiveData)
+                {
+                    TaskSiteStatus();
+                }
+                if (config.EnableMeasurementData)
+                {
+                    TaskDetectorCount();
+                }
+            }
+
+            switch (ScatsUtils.GetMessageType(message))
+            {
+                case MessageType.RegionDetails:
+                    ProcessRegionDetails(message);
+                    break;
+                case MessageType.ControllerDetails:
+                    ProcessControllerDetails(message);
+                    break;
+                case MessageType.DatabaseQuery:
+                    ProcessDatabaseQuery(message);
+                    break;
+                case MessageType.SiteGraphics:
+                    ProcessSiteGraphics(message);
+                    break;
+                case MessageType.File:
+                    ProcessFile(message);
+                    break;
+                case MessageType.SiteStatus:
+                    ProcessSiteStatus(message);
+                    break;
+                case MessageType.SubsystemStatus:
+                    ProcessSubsystemStatus(message);
+                    break;
+                case MessageType.IncidentPlan:
+                    ProcessIncidentPlan(message);
+                    break;
+                case MessageType.DetectorCount:
+                    ProcessDetectorCount(message);
+                    break;
+                default:
+                    LogResponse(message);
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Holds the proxy disconnected when no SCATS message has come for WatchDogTimeoutSeconds;
+        /// requests wait until the next message.
+        /// </summary>
+        private void TaskWatchDog()
+        {
+            var token = _tokenTaskWatchDog.GetNew();
+
+            Task.Run(() =>
+            {
+                while (!token.Token.IsCancellationRequested)
+                {
+                    if (_isProxyConnectedToScats && (DateTime.Now - _lastScatsMessageReceived.Value).TotalSeconds > WatchDogTimeoutSeconds)
+                    {
+                        _isProxyConnectedToScats = false;
+                        Logger.Warn($"No SCATS message since {_lastScatsMessageReceived:s}: SCATS proxy disconnected");
+                    }
+
+                    try
+                    {
+                        Task.Delay(10000, token.Token).Wait();
+                    }
+                    catch
+                    {
+                        break;
+                    }
+                }
+                token.Dispose();
+            });
+        }
+
+        /// <summary>
+        /// Logs every minute the state of the SCATS link and what was sent to OMNIA since the last
+        /// report.
+        /// </summary>
+        private void TaskLogStatus()
+        {
+            var token = _tokenTaskLogStatus.GetNew();
+
+            Task.Run(() =>
+            {
+                while (!token.Token.IsCancellationRequested)
+                {
+                    try
+                    {
+                        Task.Delay(60000, token.Token).Wait();
+                    }
+                    catch
+                    {
+                        break;
+                    }
+
+                    Logger.Info($"SCATS proxy {(_isProxyConnectedToScats ? "connected" : "not connected")}, last SCATS message {_lastScatsMessageReceived:s}; " +
+                        $"sent in the last minute: TLC diagnostics {Interlocked.Exchange(ref _counterTlcDiagno, 0)}, " +
+                        $"TLC alarms {Interlocked.Exchange(ref _counterTlcAlarm, 0)}, " +
+                        $"detector diagnostics {Interlocked.Exchange(ref _counterDetDiagno, 0)}, " +
+                        $"detector measurements {Interlocked.Exchange(ref _counterDetMeasurements, 0)}");
+                }
+                token.Dispose();
+            });
+        }
+
         /// <summary>
         /// Cancelling first lets each polling loop leave its wait. The process is then killed at
         /// once, so nothing after this call runs, including the token disposals at the end of each

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Braroro.Elvovia.TC.Libs.Abstractions.Events;
 using Braroro.Elvovia.TC.Libs.Abstractions.Extensions;
 using Braroro.Elvovia.TC.Libs.Abstractions.Logging;
 using Braroro.Elvovia.TC.Libs.Abstractions.ServiceHosting;
@@ -11,7 +10,6 @@ using Braroro.Elvovia.TC.Libs.StatusMap;
 using Braroro.Elvovia.TC.Omnia.ScatsMessageLib;
 using Braroro.Elvovia.TC.Omnia.ScatsMessageLib.DataModel;
 using Braroro.Elvovia.TC.Omnia.ScatsAdapter.Config;
-using Braroro.Elvovia.TC.Omnia.ScatsAdapter.EventArguments;
 using Parameter = Braroro.Elvovia.TC.Libs.DataModels.Parameter;
 using ScatsParser = Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser;
 
@@ -29,7 +27,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                 try
                 {
                     string deviceExternalId = ScatsUtils.GetSiteExternalId(site.SiteId);
-                    Asset deviceAsset = statusMap.Asset.Get(new AssetExternalKey(deviceExternalId, config.OmniaSystemUid, AssetType.WELL_KNOWN_ASSET_TYPE_TRAFFIC_LIGHT_CONTROLLER));
+                    Asset deviceAsset = statusMap.Asset.Get(new AssetExternalKey(deviceExternalId, config.OmniaSystemUid, AssetType.TrafficLightController));
                     if (deviceAsset == null || deviceAsset.Uid == null)
                     {
                         Logger.Debug($"Diagnostic status cannot be sent: asset not found for ExternalId={deviceExternalId}");
@@ -413,7 +411,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                 // part in the checks below.
                 for (int i = 1; i < 65; i++)
                 {
-                    Asset detector = statusMap.Asset.Get(new AssetExternalKey(ScatsUtils.GetDetectorExternalId(siteDetectors.SiteId, i), config.OmniaSystemUid, AssetType.WELL_KNOWN_ASSET_TYPE_TRAFFIC_DETECTOR));
+                    Asset detector = statusMap.Asset.Get(new AssetExternalKey(ScatsUtils.GetDetectorExternalId(siteDetectors.SiteId, i), config.OmniaSystemUid, AssetType.TrafficDetector));
 
                     if (detector != null)
                     {
@@ -444,7 +442,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                         // Get Status
                         WellKnownTrafficDetectorStatusType status = WellKnownTrafficDetectorStatusType.NORMAL;
                         // Any response type other than OK is reported as CALL.
-                        if (detector.ResponseType != DetectorResponseType.OK)
+                        if (detector.ResponseType != DetectorResponseType.CountReceived)
                         {
                             status = WellKnownTrafficDetectorStatusType.CALL;
                         }

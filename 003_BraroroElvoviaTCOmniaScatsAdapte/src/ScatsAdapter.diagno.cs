@@ -16,18 +16,10 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
     using Braroro.Elvovia.TC.Libs.Abstractions.Logging;
     using Braroro.Elvovia.TC.Libs.Abstractions.ServiceHosting;
     using Braroro.Elvovia.TC.Libs.DataModels;
-    using Braroro.Elvovia.TC.Libs.DataModels.DetectorStateReason;
-    using Braroro.Elvovia.TC.Libs.DataModels.Measurements;
-    using Braroro.Elvovia.TC.Libs.DataModels.TrafficLightController;
     using Braroro.Elvovia.TC.Libs.Messaging;
     using Braroro.Elvovia.TC.Libs.PubSub;
     using Braroro.Elvovia.TC.Libs.Rest.OAuth2;
-    using Braroro.Elvovia.TC.Libs.Rest.OAuth2.BearerAuthenticationAuthorizationFlow;
     using Braroro.Elvovia.TC.Libs.StatusMap;
-    using Braroro.Elvovia.TC.Libs.Utils;
-    using Braroro.Elvovia.TC.Omnia.Agents.SCATS.Adapter.Converters;
-    using Braroro.Elvovia.TC.Omnia.Agents.SCATS.Adapter.SCATSDataModel;
-    using Braroro.Elvovia.TC.Omnia.Agents.SCATS.Adapter.SCATSDataModel.Diagnos;
     using Braroro.Elvovia.TC.Omnia.ScatsMessageLib;
     using Braroro.Elvovia.TC.Omnia.ScatsMessageLib.DataModel;
     using Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser;
@@ -330,7 +322,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
             var subsystemStatusResponse = new SubsystemStatusResponse(message, (byte)this.config.SCATSProtocol.LinkPlanOffset);
             subsystemStatusResponse.MergeFrom(message, config.SCATSProtocol.Version);
             // Only plan detail responses are used. Other subtypes are parsed and then dropped.
-            if (subsystemStatusResponse.subtype == SubsystemStatusResponse.SubType.PlanDetails)
+            if (subsystemStatusResponse.subtype == SubsystemStatusResponse.SubType.Data)
             {
                 if (_dictSites != null)
                 {

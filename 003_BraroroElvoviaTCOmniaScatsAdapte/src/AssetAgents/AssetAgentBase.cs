@@ -4,14 +4,11 @@ using System.Linq;
 using Braroro.Elvovia.TC.Libs.Abstractions;
 using Braroro.Elvovia.TC.Libs.Abstractions.Logging;
 using Braroro.Elvovia.TC.Libs.DataModels;
-using Braroro.Elvovia.TC.Libs.DataModels.Extensions;
 using Braroro.Elvovia.TC.Libs.Messaging;
 using Braroro.Elvovia.TC.Libs.PubSub;
 using Braroro.Elvovia.TC.Libs.StatusMap;
-using Braroro.Elvovia.TC.Libs.StatusMap.Extensions;
 using Braroro.Elvovia.TC.Omnia.ScatsAdapter.Config;
 using Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser;
-using Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser.Transponders;
 
 namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.AssetAgents
 {
@@ -86,7 +83,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.AssetAgents
                             messageBroker.Send(config.MessageBrokerTopicSendToAssetManager, new Request()
                             {
                                 Uid = UidGenerator.New,
-                                Type = RequestType.DELETE,
+                                Type = RequestType.Delete,
                                 Content = new AssetCollection(omniaAssets)
                             });
                             ScatsAdapter.LogAssets("DEL", omniaAssets);
@@ -112,7 +109,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.AssetAgents
                         Request rq = new Request()
                         {
                             Uid = UidGenerator.New,
-                            Type = RequestType.UPDATE,
+                            Type = RequestType.Update,
                             Content = new AssetCollection(updAssets)
                         };
 
@@ -135,7 +132,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.AssetAgents
                         messageBroker.Send(config.MessageBrokerTopicSendToAssetManager, new Request()
                         {
                             Uid = UidGenerator.New,
-                            Type = RequestType.ADD,
+                            Type = RequestType.Add,
                             Content = new AssetCollection(addAssets)
                         });
                         ScatsAdapter.LogAssets("ADD", addAssets);

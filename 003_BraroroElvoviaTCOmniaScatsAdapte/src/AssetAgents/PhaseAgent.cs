@@ -28,12 +28,12 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.AssetAgents
         protected override List<Asset> GetAssets(SiteGraphicsResponse response, Dictionary<string, int> sendAssets)
         {
             var res = new List<Asset>();
-            if (!response.Data.ContainsKey(SiteGraphicsRecordType.Phases))
+            if (!response.Data.ContainsKey(SiteGraphicsRecordType.Phase))
             {
                 return res;
             }
 
-            var phases = (SiteGraphicsPhaseRecord)response.Data[SiteGraphicsRecordType.Phases];
+            var phases = (SiteGraphicsPhaseRecord)response.Data[SiteGraphicsRecordType.Phase];
             if (phases.Phases.IsNullOrEmpty())
             {
                 return res;
@@ -42,7 +42,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.AssetAgents
             // Phases are only added for a site already known as a traffic light controller; an
             // unknown site yields an empty list.
             var siteExternalId = ScatsUtils.GetSiteExternalId(response.SiteId);
-            var siteAsset = statusMap.Asset.Get(new AssetExternalKey(siteExternalId, config.OmniaSystemUid, AssetType.TLC));
+            var siteAsset = statusMap.Asset.Get(new AssetExternalKey(siteExternalId, config.OmniaSystemUid, AssetType.TrafficLightController));
             if (siteAsset == null)
             {
                 return res;

@@ -31,19 +31,19 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.AssetAgents
         protected override List<Asset> GetAssets(SiteGraphicsResponse response, Dictionary<string, int> sendAssets)
         {
             var res = new List<Asset>();
-            if (!response.Data.ContainsKey(SiteGraphicsRecordType.SignalGroups))
+            if (!response.Data.ContainsKey(SiteGraphicsRecordType.SignalGroup))
             {
                 return res;
             }
 
-            var signalGroup = (SiteGraphicsSignalGroupRecord)response.Data[SiteGraphicsRecordType.SignalGroups];
+            var signalGroup = (SiteGraphicsSignalGroupRecord)response.Data[SiteGraphicsRecordType.SignalGroup];
             if (signalGroup.SignalGroups.IsNullOrEmpty())
             {
                 return res;
             }
 
             var siteExternalId = ScatsUtils.GetSiteExternalId(response.SiteId);
-            var siteAsset = statusMap.Asset.Get(new AssetExternalKey(siteExternalId, config.OmniaSystemUid, AssetType.TLC));
+            var siteAsset = statusMap.Asset.Get(new AssetExternalKey(siteExternalId, config.OmniaSystemUid, AssetType.TrafficLightController));
             if (siteAsset == null)
             {
                 return res;

@@ -39,5 +39,13 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Config
     bool SyncMeasStations { get; }
     List<int> FilterRegions { get; }
     int AskIncidentPlansAnagraphicIntervalMinutes { get; }
+    /// <summary>
+    /// Connection string of the OMNIA SQL database.
+    /// </summary>
+    string OmniaDataSource { get; }
+    /// <summary>
+    /// Folder of the adapter's own log files, ending in a path separator.
+    /// </summary>
+    string LogPath { get; }
   }
 }
