@@ -172,6 +172,25 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
 
         }
 
+        /// <summary>
+        /// The sites that have every piece of data for the asset register and were not aligned since
+        /// the last ResetSites; they are marked aligned.
+        /// </summary>
+        private List<(int, SiteStatusMemory)> LoadSitesForAlignment()
+        {
+            lock (_lockStatusMemory)
+            {
+                var sites = _dictSites.Where(s => s.Value.IsReadyForDataAlignment && !s.Value.FullDataAlignmentDone)
+                    .Select(s => (s.Key, s.Value)).ToList();
+                sites.ForEach(s => s.Value.FullDataAlignmentDone = true);
+                return sites;
+            }
+        }
+
+        private void FillContrCodes()
+        {
+        }
+
         private void ProcessFile(byte[] message)
         {
             FileResponse.Instance.MergeFrom(message, config.SCATSProtocol.Version);
@@ -180,7 +199,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
             if (FileResponse.Instance.ErrorCode != 0)
             {
                 Logger.Warn("File response, Windows error " + FileResponse.Instance.ErrorCode);
-                FileResponse.Instance.Reset();
+                FileResponse.Instance.Reset(null);
             }
             else
             {

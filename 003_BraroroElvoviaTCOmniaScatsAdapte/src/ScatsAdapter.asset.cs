@@ -562,6 +562,14 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
 			}
 		}
 
+		private void AlignActionLists(string[] fieldNames, List<string[]> tablerecs)
+		{
+		}
+
+		private void LogScatsSites(Omnia.ScatsMessageLib.Parser.SiteGraphicsResponse response)
+		{
+		}
+
 		private void ProcessSiteGraphics(byte[] message)
 		{
 			var siteGraphicsResponse = new Omnia.ScatsMessageLib.Parser.SiteGraphicsResponse();

@@ -594,6 +594,8 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
             }
         }
 
+        public static void LogAssets(string operation) => LogAssets(operation, null);
+
         private void LogResponse(byte[] message)
         {
             Logger.Trace(BitConverter.ToString(message));

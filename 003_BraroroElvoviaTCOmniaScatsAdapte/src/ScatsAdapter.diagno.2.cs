@@ -105,21 +105,24 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                         }
 
                         // The three alarm checks run in order and each overwrites the last, so
-                        // TrackingPlan wins over CoordinationMajorFault, which wins over
-                        // DarkOnFault. Any alarm result also replaces the planned lamp mapping.
+                        // SY wins over FL, which wins over BO. Any alarm result also replaces the
+                        // planned lamp mapping.
                         if(site.SiteStatus.AlarmDetails != null && site.SiteStatus.AlarmDetails.Alarms.Count > 0)
                         {
-                            if(site.SiteStatus.AlarmDetails.Alarms.Contains(AlarmType.DarkOnFault))
+                            // Blackout: the lamps are dark on a fault.
+                            if(site.SiteStatus.AlarmDetails.Alarms.Contains(AlarmType.BO))
                             {
                                 status = WellKnownTrafficLightControllerStatusType.NO_SOURCE_POWER_IS_AVAILABLE;
                             }
 
-                            if (site.SiteStatus.AlarmDetails.Alarms.Contains(AlarmType.CoordinationMajorFault))
+                            // Forced fallback: a fault has put the site out of SCATS coordination.
+                            if (site.SiteStatus.AlarmDetails.Alarms.Contains(AlarmType.FL))
                             {
                                 status = WellKnownTrafficLightControllerStatusType.AMBER_FLASHING_OFF;
                             }
 
-                            if (site.SiteStatus.AlarmDetails.Alarms.Contains(AlarmType.TrackingPlan))
+                            // Synchronising: the site is tracking its plan.
+                            if (site.SiteStatus.AlarmDetails.Alarms.Contains(AlarmType.SY))
                             {
                                 status = WellKnownTrafficLightControllerStatusType.NORMAL;
                             }
@@ -131,31 +134,29 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                         {
                             switch (site.SpecialFacilities.ControllerMode)
                             {
-                                case ControllerMode.FreeRunning:
+                                case ControllerMode.Isolated:
                                     operativeMode = WellKnownTrafficLightControllerOperativeModeType.NON_SYNCHRONIZED_OPERATIVE_MODE;
                                     break;
-                                case ControllerMode.Unlinked:
+                                // Flexilink: linked by the controller's own clock, without the master.
+                                case ControllerMode.Flexilink:
                                     operativeMode = WellKnownTrafficLightControllerOperativeModeType.SYNCHRONIZED_LOCAL_MODE;
                                     break;
-                                case ControllerMode.Linked:
+                                case ControllerMode.Masterlink:
                                     operativeMode = WellKnownTrafficLightControllerOperativeModeType.MASTER_MODE;
                                     break;
-                                case ControllerMode.HardLinked:
-                                    operativeMode = WellKnownTrafficLightControllerOperativeModeType.HARD_LINKED_MODE;
-                                    break;
-                                case ControllerMode.LocalDeputy:
+                                // Hurry call: a priority call, as for an emergency vehicle.
+                                case ControllerMode.HurryCall:
                                     operativeMode = WellKnownTrafficLightControllerOperativeModeType.EMERGENCY_VEHICLE;
                                     break;
-                                case ControllerMode.RemoteDeputy:
-                                    operativeMode = WellKnownTrafficLightControllerOperativeModeType.EMERGENCY_VEHICLE;
-                                    break;
-                                case ControllerMode.Probation:
-                                    operativeMode = WellKnownTrafficLightControllerOperativeModeType.EMERGENCY_VEHICLE;
-                                    break;
-                                case ControllerMode.Intervention:
+                                // Police or maintenance staff run the site by hand.
+                                case ControllerMode.PoliceOff:
+                                case ControllerMode.PoliceManual:
+                                case ControllerMode.PoliceRed:
+                                case ControllerMode.Maintenance:
                                     operativeMode = WellKnownTrafficLightControllerOperativeModeType.INTERVENTION;
                                     break;
-                                // Unmapped controller modes leave the operating mode UNDEFINED.
+                                // Unmapped controller modes leave the operating mode UNDEFINED (the
+                                // library holds no hard-linked mode).
                                 default:
                                     break;
                             }
@@ -393,6 +394,15 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
             }
 
             return diagnoCollection;
+        }
+
+        private void NotifyEmergency(EmergencyNotification notification)
+        {
+            messageBroker.Send(config.MessageBrokerTopicSendEmergencyNotification, notification);
+        }
+
+        private void ProcessDetectorCount(byte[] message)
+        {
         }
 
         private DiagnosticStatusCollection GetDetectorsDiagnosticStatusCollection(ScatsParser.DetectorCountResponse response, DateTime receiveDate)

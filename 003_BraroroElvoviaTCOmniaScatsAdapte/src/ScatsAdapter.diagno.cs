@@ -316,6 +316,11 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
             }
         }
 
+        private MeasurementCollection GetSignalGroupsStatusMeasurements(SiteStatusDataResponse response, DateTime receiveDate)
+        {
+            return new MeasurementCollection();
+        }
+
         private void ProcessSubsystemStatus(byte[] message)
         {
             // The link plan offset from config is cast to byte when it is passed to the response.
