@@ -574,7 +574,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
 		{
 			var siteGraphicsResponse = new Omnia.ScatsMessageLib.Parser.SiteGraphicsResponse();
 			((ScatsMessageLib.Parser.ScatsResponse)siteGraphicsResponse).MergeFrom(message, this.config.SCATSProtocol.Version);
-			// Only ResponseOK responses are stored and forwarded; anything else is dropped without
+			// Only OK responses are stored and forwarded; anything else is dropped without
 			// logging.
 			if (siteGraphicsResponse.Status != ScatsMessageLib.DataModel.SiteGraphicsResponseStatus.OK)
                 return;

@@ -243,7 +243,6 @@ namespace Braroro.Elvovia.TC.Libs.DataModels
         SYNCHRONIZED_LOCAL_MODE,
         SYNCHRONIZED_REMOTE_MODE,
         MASTER_MODE,
-        HARD_LINKED_MODE,
         EMERGENCY_VEHICLE,
         INTERVENTION,
     }
