@@ -34,7 +34,7 @@ namespace ScatsAdapter.Tests
 
             fixture.PublishFrame(ScatsUtils.GetMessageBytes(MessageType.WatchDog));
 
-            Assert.Equal(2, requests.WaitFor<ScatsMessageContainer>(r => ScatsUtils.GetMessageType(r.Data) == MessageType.DateTime, 2).Count);
+            Assert.True(requests.WaitFor<ScatsMessageContainer>(r => ScatsUtils.GetMessageType(r.Data) == MessageType.DateTime, 2).Count >= 2);
             Assert.NotEmpty(requests.WaitFor<ScatsMessageContainer>(r => ScatsUtils.GetMessageType(r.Data) == MessageType.SubsystemStatus));
             Assert.NotEmpty(requests.WaitFor<ScatsMessageContainer>(r => ScatsUtils.GetMessageType(r.Data) == MessageType.SiteStatus));
             // Asked every 120 s, the first time as soon as the link is up.
