@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Braroro.Elvovia.TC.Libs.Abstractions.Events;
 using Braroro.Elvovia.TC.Libs.Abstractions.Extensions;
 using Braroro.Elvovia.TC.Libs.Abstractions.Logging;
 using Braroro.Elvovia.TC.Libs.Abstractions.ServiceHosting;
@@ -11,7 +10,6 @@ using Braroro.Elvovia.TC.Libs.StatusMap;
 using Braroro.Elvovia.TC.Omnia.ScatsMessageLib;
 using Braroro.Elvovia.TC.Omnia.ScatsMessageLib.DataModel;
 using Braroro.Elvovia.TC.Omnia.ScatsAdapter.Config;
-using Braroro.Elvovia.TC.Omnia.ScatsAdapter.EventArguments;
 using Parameter = Braroro.Elvovia.TC.Libs.DataModels.Parameter;
 using ScatsParser = Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser;
 
@@ -29,7 +27,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                 try
                 {
                     string deviceExternalId = ScatsUtils.GetSiteExternalId(site.SiteId);
-                    Asset deviceAsset = statusMap.Asset.Get(new AssetExternalKey(deviceExternalId, config.OmniaSystemUid, AssetType.WELL_KNOWN_ASSET_TYPE_TRAFFIC_LIGHT_CONTROLLER));
+                    Asset deviceAsset = statusMap.Asset.Get(new AssetExternalKey(deviceExternalId, config.OmniaSystemUid, AssetType.TrafficLightController));
                     if (deviceAsset == null || deviceAsset.Uid == null)
                     {
                         Logger.Debug($"Diagnostic status cannot be sent: asset not found for ExternalId={deviceExternalId}");
@@ -107,21 +105,24 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                         }
 
                         // The three alarm checks run in order and each overwrites the last, so
-                        // TrackingPlan wins over CoordinationMajorFault, which wins over
-                        // DarkOnFault. Any alarm result also replaces the planned lamp mapping.
+                        // SY wins over FL, which wins over BO. Any alarm result also replaces the
+                        // planned lamp mapping.
                         if(site.SiteStatus.AlarmDetails != null && site.SiteStatus.AlarmDetails.Alarms.Count > 0)
                         {
-                            if(site.SiteStatus.AlarmDetails.Alarms.Contains(AlarmType.DarkOnFault))
+                            // Blackout: the lamps are dark on a fault.
+                            if(site.SiteStatus.AlarmDetails.Alarms.Contains(AlarmType.BO))
                             {
                                 status = WellKnownTrafficLightControllerStatusType.NO_SOURCE_POWER_IS_AVAILABLE;
                             }
 
-                            if (site.SiteStatus.AlarmDetails.Alarms.Contains(AlarmType.CoordinationMajorFault))
+                            // Forced fallback: a fault has put the site out of SCATS coordination.
+                            if (site.SiteStatus.AlarmDetails.Alarms.Contains(AlarmType.FL))
                             {
                                 status = WellKnownTrafficLightControllerStatusType.AMBER_FLASHING_OFF;
                             }
 
-                            if (site.SiteStatus.AlarmDetails.Alarms.Contains(AlarmType.TrackingPlan))
+                            // Synchronising: the site is tracking its plan.
+                            if (site.SiteStatus.AlarmDetails.Alarms.Contains(AlarmType.SY))
                             {
                                 status = WellKnownTrafficLightControllerStatusType.NORMAL;
                             }
@@ -133,31 +134,29 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                         {
                             switch (site.SpecialFacilities.ControllerMode)
                             {
-                                case ControllerMode.FreeRunning:
+                                case ControllerMode.Isolated:
                                     operativeMode = WellKnownTrafficLightControllerOperativeModeType.NON_SYNCHRONIZED_OPERATIVE_MODE;
                                     break;
-                                case ControllerMode.Unlinked:
+                                // Flexilink: linked by the controller's own clock, without the master.
+                                case ControllerMode.Flexilink:
                                     operativeMode = WellKnownTrafficLightControllerOperativeModeType.SYNCHRONIZED_LOCAL_MODE;
                                     break;
-                                case ControllerMode.Linked:
+                                case ControllerMode.Masterlink:
                                     operativeMode = WellKnownTrafficLightControllerOperativeModeType.MASTER_MODE;
                                     break;
-                                case ControllerMode.HardLinked:
-                                    operativeMode = WellKnownTrafficLightControllerOperativeModeType.HARD_LINKED_MODE;
-                                    break;
-                                case ControllerMode.LocalDeputy:
+                                // Hurry call: a priority call, as for an emergency vehicle.
+                                case ControllerMode.HurryCall:
                                     operativeMode = WellKnownTrafficLightControllerOperativeModeType.EMERGENCY_VEHICLE;
                                     break;
-                                case ControllerMode.RemoteDeputy:
-                                    operativeMode = WellKnownTrafficLightControllerOperativeModeType.EMERGENCY_VEHICLE;
-                                    break;
-                                case ControllerMode.Probation:
-                                    operativeMode = WellKnownTrafficLightControllerOperativeModeType.EMERGENCY_VEHICLE;
-                                    break;
-                                case ControllerMode.Intervention:
+                                // Police or maintenance staff run the site by hand.
+                                case ControllerMode.PoliceOff:
+                                case ControllerMode.PoliceManual:
+                                case ControllerMode.PoliceRed:
+                                case ControllerMode.Maintenance:
                                     operativeMode = WellKnownTrafficLightControllerOperativeModeType.INTERVENTION;
                                     break;
-                                // Unmapped controller modes leave the operating mode UNDEFINED.
+                                // Unmapped controller modes leave the operating mode UNDEFINED (the
+                                // library holds no hard-linked mode).
                                 default:
                                     break;
                             }
@@ -397,6 +396,15 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
             return diagnoCollection;
         }
 
+        private void NotifyEmergency(EmergencyNotification notification)
+        {
+            messageBroker.Send(config.MessageBrokerTopicSendEmergencyNotification, notification);
+        }
+
+        private void ProcessDetectorCount(byte[] message)
+        {
+        }
+
         private DiagnosticStatusCollection GetDetectorsDiagnosticStatusCollection(ScatsParser.DetectorCountResponse response, DateTime receiveDate)
         {
             DiagnosticStatusCollection detectorDiagnosticStatusCollection = new DiagnosticStatusCollection();
@@ -413,7 +421,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                 // part in the checks below.
                 for (int i = 1; i < 65; i++)
                 {
-                    Asset detector = statusMap.Asset.Get(new AssetExternalKey(ScatsUtils.GetDetectorExternalId(siteDetectors.SiteId, i), config.OmniaSystemUid, AssetType.WELL_KNOWN_ASSET_TYPE_TRAFFIC_DETECTOR));
+                    Asset detector = statusMap.Asset.Get(new AssetExternalKey(ScatsUtils.GetDetectorExternalId(siteDetectors.SiteId, i), config.OmniaSystemUid, AssetType.TrafficDetector));
 
                     if (detector != null)
                     {
@@ -444,7 +452,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                         // Get Status
                         WellKnownTrafficDetectorStatusType status = WellKnownTrafficDetectorStatusType.NORMAL;
                         // Any response type other than OK is reported as CALL.
-                        if (detector.ResponseType != DetectorResponseType.OK)
+                        if (detector.ResponseType != DetectorResponseType.CountReceived)
                         {
                             status = WellKnownTrafficDetectorStatusType.CALL;
                         }
