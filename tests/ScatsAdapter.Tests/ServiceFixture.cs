@@ -32,6 +32,8 @@ namespace ScatsAdapter.Tests
                 .StartServices(new CancellationTokenSource().Token);
             Config = Resolver.Resolve<IScatsAdapterConfig>();
             Broker = Resolver.Resolve<IMessageBroker>();
+            // No request goes out before the first SCATS frame, so this sees every request of the run.
+            Requests = Record(Config.MessageBrokerTopicSendScatsRequests);
         }
 
         public IDependencyResolver Resolver { get; }
@@ -39,6 +41,9 @@ namespace ScatsAdapter.Tests
         public IScatsAdapterConfig Config { get; }
 
         public IMessageBroker Broker { get; }
+
+        /// <summary>The request frames sent to the proxy since the service started.</summary>
+        public TopicRecorder Requests { get; }
 
         /// <summary>Publishes a SCATS frame as the proxy does.</summary>
         public void PublishFrame(byte[] frame, string topic = null)

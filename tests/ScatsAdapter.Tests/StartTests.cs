@@ -30,7 +30,8 @@ namespace ScatsAdapter.Tests
         [Fact]
         public void S2_FirstScatsFrameStartsThePeriodicRequests()
         {
-            var requests = fixture.Record(fixture.Config.MessageBrokerTopicSendScatsRequests);
+            // Other tests may have connected the proxy already: the requests are recorded from the start.
+            var requests = fixture.Requests;
 
             fixture.PublishFrame(ScatsUtils.GetMessageBytes(MessageType.WatchDog));
 
@@ -38,7 +39,7 @@ namespace ScatsAdapter.Tests
             Assert.NotEmpty(requests.WaitFor<ScatsMessageContainer>(r => ScatsUtils.GetMessageType(r.Data) == MessageType.SubsystemStatus));
             Assert.NotEmpty(requests.WaitFor<ScatsMessageContainer>(r => ScatsUtils.GetMessageType(r.Data) == MessageType.SiteStatus));
             // Asked every 120 s, the first time as soon as the link is up.
-            Assert.NotEmpty(requests.WaitFor<ScatsMessageContainer>(r => ScatsUtils.GetMessageType(r.Data) == MessageType.DetectorCount, 1, 125));
+            Assert.NotEmpty(requests.WaitFor<ScatsMessageContainer>(r => ScatsUtils.GetMessageType(r.Data) == MessageType.DetectorCount));
         }
     }
 }
