@@ -90,27 +90,17 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
 
             TaskWatchDog();
             TaskLogStatus();
-            TaskQueryForAssetData();
             TaskOmniaAssetUpdater();
-            TaskDateAndTime();
 
             if (config.EnableLiveData)
             {
-                TaskSiteStatus();
                 TaskSignalFeedback();
-            }
-
-            if (config.EnableMeasurementData)
-            {
-                TaskDetectorCount();
             }
 
             if (config.AlignIncidentPlans)
             {
-                TaskAlignIncidentPlans();
                 TaskRemoveIncidentPlans();
                 LoadFromDB();
-                EnableIncidentManager();
             }
         }
 
@@ -154,15 +144,25 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                 return;
             }
 
+            bool firstMessage = _lastScatsMessageReceived == null;
             _lastScatsMessageReceived = DateTime.Now;
             if (!_isProxyConnectedToScats)
             {
                 _isProxyConnectedToScats = true;
                 Logger.Info("SCATS proxy connected");
 
-                // The request tasks start over, so that SCATS gets the date, the site status
+                // Requests are dropped while the proxy is not connected, so the tasks that send them
+                // start (over) now: SCATS gets the date, the asset data queries, the site status
                 // subscription and the detector count request at once.
                 TaskDateAndTime();
+                TaskQueryForAssetData();
+                // The incident plan alignment runs for good once started, so only the first message
+                // starts it.
+                if (firstMessage && config.AlignIncidentPlans)
+                {
+                    TaskAlignIncidentPlans();
+                    EnableIncidentManager();
+                }
                 if (config.EnableLiveData)
                 {
                     TaskSiteStatus();
