@@ -316,9 +316,44 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
             }
         }
 
+        /// <summary>
+        /// One state measurement per SignalGroup asset of each site that sent signal group data:
+        /// 1 when the group is green, 0 otherwise. Bit 0 of the green mask is signal group 1, the
+        /// group number the SignalGroupAgent keeps in the asset's ProgressId.
+        /// </summary>
         private MeasurementCollection GetSignalGroupsStatusMeasurements(SiteStatusDataResponse response, DateTime receiveDate)
         {
-            return new MeasurementCollection();
+            List<Measurement> measurements = new List<Measurement>();
+            foreach (var site in response.SiteStatusDataList)
+            {
+                // The mask keeps all bits set until the site sends its signal group data.
+                if (site.SignalGroupGreenBitmask == uint.MaxValue)
+                    continue;
+                _signalGroupDataDictionary[site.SiteId] = receiveDate;
+
+                var siteExternalId = ScatsUtils.GetSiteExternalId(site.SiteId);
+                var siteAsset = statusMap.Asset.Get(new AssetExternalKey(siteExternalId, config.OmniaSystemUid, AssetType.TrafficLightController));
+                if (siteAsset?.Uid == null)
+                {
+                    Logger.Debug($"Signal group status cannot be sent: asset not found for ExternalId={siteExternalId}");
+                    continue;
+                }
+
+                foreach (var signalGroup in statusMap.Asset.GetAll(AssetType.SignalGroup).Where(d => d.IsAssociated("TrafficLightController", siteAsset.Uid)))
+                {
+                    if (!int.TryParse(signalGroup.GetParameter("ProgressId")?.ToString(), out int number) || number < 1 || number > 32)
+                        continue;
+                    measurements.Add(new Measurement
+                    {
+                        Type = MeasurementType.SignalGroupState,
+                        DataType = MeasurementDataType.Float,
+                        MeasurementTime = receiveDate,
+                        AssociatedAsset = signalGroup.Uid,
+                        Samples = new List<Sample> { new Sample { Time = receiveDate, Value = ScatsUtils.BitToBool(site.SignalGroupGreenBitmask, number - 1) ? 1 : 0 } }
+                    });
+                }
+            }
+            return new MeasurementCollection(measurements);
         }
 
         private void ProcessSubsystemStatus(byte[] message)

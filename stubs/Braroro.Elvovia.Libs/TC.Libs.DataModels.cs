@@ -312,6 +312,10 @@ namespace Braroro.Elvovia.TC.Libs.DataModels
     public enum MeasurementType
     {
         TrafficControllerImpactStatus,
+        /// <summary>A signal group's state: 1 green, 0 not green.</summary>
+        SignalGroupState,
+        /// <summary>A detector's vehicle count.</summary>
+        DetectorCount,
     }
 
     public enum MeasurementDataType
