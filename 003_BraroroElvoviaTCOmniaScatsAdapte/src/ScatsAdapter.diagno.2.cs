@@ -401,8 +401,56 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
             messageBroker.Send(config.MessageBrokerTopicSendEmergencyNotification, notification);
         }
 
+        /// <summary>
+        /// Sends the detector diagnostic statuses of a detector count reply and, with
+        /// EnableMeasurementData, the counts received as measurements of the detector assets.
+        /// </summary>
         private void ProcessDetectorCount(byte[] message)
         {
+            var response = new ScatsParser.DetectorCountResponse();
+            response.MergeFrom(message, config.SCATSProtocol.Version);
+
+            var receiveDate = Libs.Abstractions.Clock.Now;
+            var diagnoStatus = GetDetectorsDiagnosticStatusCollection(response, receiveDate);
+            if (diagnoStatus.Items.Any())
+            {
+                _counterDetDiagno += diagnoStatus.Items.Count;
+                siteStatusCommunicator.Send(diagnoStatus, null);
+            }
+
+            if (!config.EnableMeasurementData)
+                return;
+
+            List<Measurement> counts = new List<Measurement>();
+            foreach (SiteDetectors siteDetectors in response.Sites)
+            {
+                // Only a count word is a count; no-data and alarm words are not.
+                foreach (Detector detector in siteDetectors.Detectors.Where(d => d.ResponseType == DetectorResponseType.CountReceived))
+                {
+                    string externalId = ScatsUtils.GetDetectorExternalId(siteDetectors.SiteId, detector.DetectorId);
+                    Asset detectorAsset = statusMap.Asset.Get(new AssetExternalKey(externalId, config.OmniaSystemUid, AssetType.TrafficDetector));
+                    if (detectorAsset?.Uid == null)
+                    {
+                        Logger.Debug($"Detector count cannot be sent: asset not found for ExternalId={externalId}");
+                        continue;
+                    }
+
+                    counts.Add(new Measurement
+                    {
+                        Type = MeasurementType.DetectorCount,
+                        DataType = MeasurementDataType.Float,
+                        MeasurementTime = response.DateTime,
+                        AssociatedAsset = detectorAsset.Uid,
+                        Samples = new List<Sample> { new Sample { Time = response.DateTime, Value = detector.Count } }
+                    });
+                }
+            }
+
+            if (counts.Any())
+            {
+                _counterDetMeasurements += counts.Count;
+                messageBroker.Send(config.MessageBrokerTopicSendDetectorCount, new MeasurementCollection(counts));
+            }
         }
 
         private DiagnosticStatusCollection GetDetectorsDiagnosticStatusCollection(ScatsParser.DetectorCountResponse response, DateTime receiveDate)
