@@ -267,7 +267,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                             deviceDiagnoStatus.Parameters.Add(new Parameter()
                             {
                                 Key = WellKnownParameterKeyType.SCATS_ACTIVE_SUBSYSTEM_PLAN_TRIM.ToString(),
-                                Value = ssm.ActiveCycleLengthTrim ? "1" : "0"
+                                Value = ssm.ActiveSubsystemPlanTrim ? "1" : "0"
                             });
 
                             deviceDiagnoStatus.Parameters.Add(new Parameter()
@@ -279,7 +279,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                             deviceDiagnoStatus.Parameters.Add(new Parameter()
                             {
                                 Key = WellKnownParameterKeyType.SCATS_ACTIVE_LINK_PLAN_LOCK.ToString(),
-                                Value = ssm.ActiveCycleLengthLock ? "1" : "0"
+                                Value = ssm.ActiveLinkPlanLock ? "1" : "0"
                             });
 
                             deviceDiagnoStatus.Parameters.Add(new Parameter()

@@ -398,6 +398,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                             siteStatus.MarriageDivorceLock = subsystemStatusResponse.MarriageDivorceLock;
                             siteStatus.MarriageDivorceTrim = subsystemStatusResponse.MarriageDivorceTrim;
                             siteStatus.ActiveCycleLength = subsystemStatusResponse.ActiveCycleLength;
+                            siteStatus.RequiredCycleLength = subsystemStatusResponse.RequiredCycleLength;
                             siteStatus.ActiveCycleLengthLock = subsystemStatusResponse.ActiveCycleLengthLockFlag;
                             siteStatus.ActiveCycleLengthTrim = subsystemStatusResponse.ActiveCycleLengthTrimFlag;
                             siteStatus.Link = subsystemStatusResponse.Link;
