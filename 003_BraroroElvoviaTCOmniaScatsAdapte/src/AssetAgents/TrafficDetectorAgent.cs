@@ -119,8 +119,8 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.AssetAgents
 
       bool CheckDetector(int detNumber, Asset stationAsset, Asset siteAsset)
       {
-        // Built from the controller asset's Id, not from the SCATS site number.
-        var externalId = ScatsUtils.GetDetectorExternalId(siteAsset.Id, detNumber);
+        // Built from the SCATS site number, as the detector diagnostics look detectors up.
+        var externalId = ScatsUtils.GetDetectorExternalId(response.SiteId, detNumber);
         var detectorAsset = omniaAssets.FirstOrDefault(a => a.ExternalId == externalId);
         if (detectorAsset != null)// Associate an existing detector
         {
@@ -169,13 +169,13 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.AssetAgents
       // Failures are logged and swallowed so the remaining detectors are still processed.
       void FixMeasurementStationId(int controller, int progress, int station, string stationExtId)
       {
-        if (dbOmnia == null)
-        {
-          dbOmnia = CreateConnection();
-        }
-
         try
         {
+          if (dbOmnia == null)
+          {
+            dbOmnia = CreateConnection();
+          }
+
           // The update runs only when an undeleted detector row exists and points to a different
           // station.
           if (CheckUserStation(out int detector, out int subSystem, controller, progress, station))
