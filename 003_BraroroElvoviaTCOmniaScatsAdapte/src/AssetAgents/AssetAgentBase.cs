@@ -52,7 +52,9 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.AssetAgents
                 lock(theLock)
                 {
                     // Must run first: it sets omniaAssets and updAssets for this response, which
-                    // the delete and update steps below read.
+                    // the delete and update steps below read. Cleared before, so a response that
+                    // GetAssets leaves early deletes nothing of the site before.
+                    omniaAssets = null;
                     List<Asset> addAssets = GetAssets(response, sendAssets);
 
                     if (omniaAssets != null && omniaAssets.Any())
