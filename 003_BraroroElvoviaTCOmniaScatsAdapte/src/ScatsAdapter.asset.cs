@@ -566,8 +566,21 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
 		{
 		}
 
+		/// <summary>
+		/// Appends the site's graphics records to ScatsSites.log, after the site list that ReadSites
+		/// writes there.
+		/// </summary>
 		private void LogScatsSites(Omnia.ScatsMessageLib.Parser.SiteGraphicsResponse response)
 		{
+			var filePath = LogPath + "ScatsSites.log";
+			try
+			{
+				System.IO.File.AppendAllText(filePath, $"Site {response.SiteId} graphics at {DateTime.Now:s}{Environment.NewLine}{response.Data.Stringify()}{Environment.NewLine}");
+			}
+			catch (Exception e)
+			{
+				Logger.Warn(filePath + ": " + e.Message);
+			}
 		}
 
 		private void ProcessSiteGraphics(byte[] message)
