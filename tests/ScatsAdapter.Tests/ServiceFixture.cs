@@ -34,6 +34,7 @@ namespace ScatsAdapter.Tests
             Broker = Resolver.Resolve<IMessageBroker>();
             // No request goes out before the first SCATS frame, so this sees every request of the run.
             Requests = Record(Config.MessageBrokerTopicSendScatsRequests);
+            Scats = new ScatsResponder(this);
         }
 
         public IDependencyResolver Resolver { get; }
@@ -44,6 +45,9 @@ namespace ScatsAdapter.Tests
 
         /// <summary>The request frames sent to the proxy since the service started.</summary>
         public TopicRecorder Requests { get; }
+
+        /// <summary>Answers the adapter's region and database queries from the data tests set.</summary>
+        public ScatsResponder Scats { get; }
 
         /// <summary>Publishes a SCATS frame as the proxy does.</summary>
         public void PublishFrame(byte[] frame, string topic = null)
