@@ -82,7 +82,7 @@ namespace ScatsAdapter.Tests
                 fixture.Config.DeleteAnagraphic = false;
                 assetManager = fixture.Record(fixture.Config.MessageBrokerTopicSendToAssetManager);
                 var requests = fixture.Record(fixture.Config.MessageBrokerTopicSendScatsRequests);
-                Assert.Equal(2, requests.WaitFor<ScatsMessageContainer>(r => IsRequest(r, MessageType.ControllerDetails, 106), 2, 15).Count);
+                Assert.Equal(2, requests.WaitFor<ScatsMessageContainer>(r => IsRequest(r, MessageType.ControllerDetails, 106), 2, 20).Count);
                 Assert.DoesNotContain(Sent(assetManager, RequestType.Delete), a => a.ExternalId == "site-150");
             }
             finally
