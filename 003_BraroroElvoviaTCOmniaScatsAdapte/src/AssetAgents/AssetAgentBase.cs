@@ -52,8 +52,8 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.AssetAgents
                 lock(theLock)
                 {
                     // Must run first: it sets omniaAssets and updAssets for this response, which
-                    // the delete and update steps below read. Cleared before, so a response that
-                    // GetAssets leaves early deletes nothing of the site before.
+                    // the delete and update steps below read. Cleared first, so a response that
+                    // GetAssets leaves early does not delete the previous site's assets again.
                     omniaAssets = null;
                     List<Asset> addAssets = GetAssets(response, sendAssets);
 
