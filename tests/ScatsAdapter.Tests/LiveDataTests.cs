@@ -229,7 +229,7 @@ namespace ScatsAdapter.Tests
 
         private Asset Put(string uid, string externalId, AssetType type, string controllerUid = null, int? progressId = null)
         {
-            var asset = new Asset { Uid = uid, ExternalId = externalId, SystemUid = fixture.Config.OmniaSystemUid, Type = type };
+            var asset = new Asset { Uid = uid, ExternalId = externalId, Code = externalId, SystemUid = fixture.Config.OmniaSystemUid, Type = type };
             if (controllerUid != null)
             {
                 asset.AddAssociatedAsset("TrafficLightController", controllerUid);

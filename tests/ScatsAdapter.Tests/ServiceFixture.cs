@@ -10,6 +10,7 @@ using Braroro.Elvovia.TC.Libs.Messaging;
 using Braroro.Elvovia.TC.Libs.WindowsServiceChassis;
 using Braroro.Elvovia.TC.Omnia.ScatsAdapter;
 using Braroro.Elvovia.TC.Omnia.ScatsAdapter.Config;
+using StackExchange.Redis;
 using Xunit;
 
 namespace ScatsAdapter.Tests
@@ -30,6 +31,8 @@ namespace ScatsAdapter.Tests
                 .UseDependencyInjectionUnity().UseMicroserviceDefaults()
                 .Initialize()
                 .StartServices(new CancellationTokenSource().Token);
+            // The status map starts empty: each test writes the assets it needs.
+            Resolver.Resolve<IConnectionMultiplexer>().GetDatabase().KeyDelete("Asset");
             Config = Resolver.Resolve<IScatsAdapterConfig>();
             Broker = Resolver.Resolve<IMessageBroker>();
             // No request goes out before the first SCATS frame, so this sees every request of the run.
