@@ -9,7 +9,10 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
     {
         private static FileResponse _instance = null;
         private static readonly object _singletonLock = new object();
-        private static readonly string logPath = "Log\\";
+        /// <summary>
+        /// Folder the received files are written to, ending in a path separator.
+        /// </summary>
+        public static string LogPath = "Log\\";
         public byte SequenceNumber;
         public FileRequest Reply;
         public string FileName;
@@ -56,7 +59,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
             }
             if (filename != null)
             {
-                if (!string.IsNullOrEmpty(FileName))
+                if (IsReading && !string.IsNullOrEmpty(FileName))
                 {
                     Logger.Warn($"File {FileName} not completed, start to download new file {filename}");
                 }
@@ -92,7 +95,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
                 lastFileHandle = FileHandle;
                 lastSequenceNo = Reply.SequenceNumber;
                 lastSegment = 0;
-                ReceivedFile = File.Create(logPath + FileName);
+                ReceivedFile = File.Create(LogPath + FileName);
                 Logger.Info($"Start download {FileName}, {Offset} bytes.");
             }
             else if (requestType == FileRequestType.Read)
@@ -135,7 +138,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
                             ReceivedFile.Close();
                             ReceivedFile = null;
                             IsReading = false;
-                            long length = new System.IO.FileInfo(logPath + FileName).Length;
+                            long length = new System.IO.FileInfo(LogPath + FileName).Length;
                             Logger.Info($"Download completed file {FileName}, {length} bytes.");
                             if (length != lastFileLength)
                             {
@@ -153,6 +156,11 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
                 {
                     Reply = null;
                 }
+            }
+            else
+            {
+                // The answer to the close ends the transfer: nothing is asked again.
+                Reply = null;
             }
         }
 
