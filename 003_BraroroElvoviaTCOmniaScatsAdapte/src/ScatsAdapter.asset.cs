@@ -82,7 +82,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
 		public static string OmniaDataSource;
 
 		/// <summary>
-		/// Folder of ScatsSites.log and ScatsAssets.log, ending in a path separator.
+		/// Folder of ScatsSites.log, ScatsAssets.log and the files received from SCATS, ending in a path separator.
 		/// </summary>
 		public static string LogPath;
 

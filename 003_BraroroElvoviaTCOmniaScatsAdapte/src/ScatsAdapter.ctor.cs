@@ -77,6 +77,8 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
         {
             OmniaDataSource = config.OmniaDataSource;
             LogPath = config.LogPath;
+            // ReadSysLx reads the files SCATS sends from where FileResponse writes them.
+            FileResponse.LogPath = LogPath;
             if (!string.IsNullOrEmpty(LogPath))
             {
                 Directory.CreateDirectory(LogPath);

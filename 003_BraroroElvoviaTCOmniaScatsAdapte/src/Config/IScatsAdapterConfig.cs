@@ -44,7 +44,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.Config
     /// </summary>
     string OmniaDataSource { get; }
     /// <summary>
-    /// Folder of the adapter's own log files, ending in a path separator.
+    /// Folder of the adapter's own log files and of the files received from SCATS, ending in a path separator.
     /// </summary>
     string LogPath { get; }
   }
