@@ -199,6 +199,46 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
         #region Incident Plans
 
         /// <summary>
+        /// Sends the incident plan commands to SCATS. A plan applied with a DURATION (minutes) stays
+        /// active until then, when CheckIncidentPlansToRemove switches it off; a plan removed by
+        /// command is no longer active.
+        /// </summary>
+        private void SendIncidentPlans(List<Command> commands)
+        {
+            SendScatsRequest(commands, new[] { CommandType.IncidentPlan }, commandMessageParser.ToIncidentPlanRequest);
+
+            foreach (var request in commands.Where(c => c.Type == CommandType.IncidentPlan).Select(commandMessageParser.ToIncidentPlanRequest))
+            {
+                int id = (int)request.IncidentPlanId;
+                lock (_lockActiveIncidents)
+                {
+                    if (request.ActionType == IncidentPlanActionType.APPLY_INCIDENT_PLAN && request.DurationInMinutes > 0)
+                    {
+                        _dictActiveIncidents[id] = Clock.Now.AddMinutes(request.DurationInMinutes);
+                        if (_dictIncidentPlanToGroup.TryGetValue(id, out int group))
+                        {
+                            _dictActiveGroups[group] = id;
+                        }
+                        // The OFF request repeats the plan's actions: those aligned from SCATS, else
+                        // those of the command that applied it.
+                        lock (_lockIncidentPlan)
+                        {
+                            if (!_dictIncidentPlanIdToActions.ContainsKey(id))
+                            {
+                                _dictIncidentPlanIdToActions[id] = Tuple.Create((int)request.OnActionNumber, (int)request.OffActionNumber);
+                            }
+                        }
+                    }
+                    else if (request.ActionType == IncidentPlanActionType.REMOVE_INCIDENT_PLAN && _dictActiveIncidents.Remove(id)
+                        && _dictIncidentPlanToGroup.TryGetValue(id, out int group))
+                    {
+                        _dictActiveGroups.Remove(group);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
         /// Switches off every active incident plan whose stored DateTime is now or in the past,
         /// removing it from the active set and freeing its group, then sends one OFF command per
         /// plan outside the lock.

@@ -125,6 +125,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                 case List<Command> commands:
                     StartStopSignalFeedback(commands);
                     SendSiteStatusRequest(commands);
+                    SendIncidentPlans(commands);
                     break;
                 case Response response:
                     foreach (var asset in response.Content?.Items ?? new List<Asset>())
