@@ -187,8 +187,34 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
             }
         }
 
+        /// <summary>
+        /// Maps each SCATS site to the ControllerID of its controller in the OMNIA database, found by
+        /// the site's external id ("site-&lt;number&gt;", as the controller assets carry it). On
+        /// failure the map stays as it was and the failure is logged.
+        /// </summary>
         private void FillContrCodes()
         {
+            try
+            {
+                var codes = new Dictionary<int, int>();
+                using (var cmd = new SqlCommand("SELECT ControllerID, ExternalID FROM Controllers WHERE Deleted = 0 AND ExternalID LIKE @siteExternalIds", _dbOmniaConnection))
+                {
+                    cmd.Parameters.AddWithValue("@siteExternalIds", "site-%");
+                    using (var rd = cmd.ExecuteReader())
+                    {
+                        while (rd.Read())
+                        {
+                            if (int.TryParse(rd.GetString(1).Replace("site-", ""), out int site))
+                                codes[site] = rd.GetInt32(0);
+                        }
+                    }
+                }
+                _dictTlcCodes = codes;
+            }
+            catch (Exception e)
+            {
+                Logger.Error($"Controller codes db exception: {e.Message}");
+            }
         }
 
         private void ProcessFile(byte[] message)
