@@ -562,8 +562,96 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
 			}
 		}
 
+		/// <summary>
+		/// Each record is read as [Region, ActionKey, Commands]; fieldNames is not used. An action list
+		/// of a region (given by its number or its name) becomes a controller plan of type 10000 of
+		/// every site of that region; then the run-action-list commands are enabled for the
+		/// controllers with such plans. Lists with a time constraint are left out (ActionList.GetId).
+		/// </summary>
 		private void AlignActionLists(string[] fieldNames, List<string[]> tablerecs)
 		{
+			var plans = new List<(int Site, Omnia.ScatsMessageLib.DataModel.ActionList ActionList)>();
+			foreach (string[] arrField in tablerecs)
+			{
+				var actionList = new Omnia.ScatsMessageLib.DataModel.ActionList
+				{
+					id = arrField.Length < 3 ? -1 : Omnia.ScatsMessageLib.DataModel.ActionList.GetId(arrField[1]),
+					commands = arrField.Length < 3 ? null : arrField[2]
+				};
+				var regions = _dictRegions.Where(r => r.Key.ToString() == arrField[0] || r.Value == arrField[0]).Select(r => r.Key).ToList();
+				if (actionList.id <= 0 || regions.Count == 0)
+				{
+					Logger.Warn($"Action list \"{string.Join(",", arrField)}\" left out");
+					continue;
+				}
+				lock (_lockStatusMemory)
+				{
+					plans.AddRange(_dictSites.Where(s => regions.Contains(s.Value.Region)).Select(s => (s.Key, actionList)));
+				}
+			}
+			// As for the site list, an answer without action lists changes nothing.
+			if (plans.Count == 0)
+				return;
+
+			// The database is written apart from the SCATS messages, as AlignIncidentPlans does.
+			System.Threading.Tasks.Task.Factory.StartNew(() =>
+			{
+				lock (_lockPlanCmds)
+				{
+					try
+					{
+						_dbOmniaConnection = new System.Data.SqlClient.SqlConnection(OmniaDataSource);
+						_dbOmniaConnection.Open();
+						FillContrCodes();
+						foreach (var (site, actionList) in plans)
+						{
+							// As for cycle plans, a site missing from the map is its own controller.
+							if (!_dictTlcCodes.TryGetValue(site, out int idContr))
+								idContr = site;
+							SaveActionListPlan(idContr, actionList);
+						}
+						EnableCommands();
+						_dbOmniaConnection.Close();
+						_dbOmniaConnection.Dispose();
+						_dbOmniaConnection = null;
+					}
+					catch (Exception e)
+					{
+						Logger.Warn("Align action lists failed: " + e.Message);
+					}
+				}
+			});
+		}
+
+		/// <summary>
+		/// Updates the controller's plan of the action list, or adds it with the next ControllerPlanID
+		/// of the table (as SaveCyclePlans does). A failing plan is logged and skipped.
+		/// </summary>
+		private void SaveActionListPlan(int idContr, Omnia.ScatsMessageLib.DataModel.ActionList actionList)
+		{
+			string sql = @"
+update PL_ControllerPlans set Name = @name, Description = @commands, Deleted = 0, LastUpdate = getdate(), Username = 'ScatsAdapter'
+	where ControllerID = @idContr and ProgressID = @progressID and ControllerPlanTypeID = @typeActionList
+if @@rowcount = 0
+	insert into PL_ControllerPlans(ControllerPlanID, ControllerID, ProgressID, ControllerPlanTypeID, Name, Description, CreationTime, Username)
+	select isnull(max(ControllerPlanID),0)+1, @idContr, @progressID, @typeActionList, @name, @commands, getdate(), 'ScatsAdapter' from PL_ControllerPlans
+";
+			try
+			{
+				using (var command = new System.Data.SqlClient.SqlCommand(sql, _dbOmniaConnection))
+				{
+					command.Parameters.AddWithValue("@idContr", idContr);
+					command.Parameters.AddWithValue("@progressID", actionList.id);
+					command.Parameters.AddWithValue("@typeActionList", 10000);
+					command.Parameters.AddWithValue("@name", "Action list " + actionList.id);
+					command.Parameters.AddWithValue("@commands", actionList.commands);
+					command.ExecuteNonQuery();
+				}
+			}
+			catch (Exception e)
+			{
+				Logger.Error($"ControllerID {idContr} Action list {actionList.id} db exception: {e.Message}");
+			}
 		}
 
 		/// <summary>
