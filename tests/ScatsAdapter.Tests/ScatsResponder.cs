@@ -13,7 +13,8 @@ namespace ScatsAdapter.Tests
     /// <summary>
     /// A minimal SCATS for the adapter's queries: answers each RegionDetails and DatabaseQuery request
     /// from the data tests set, and with an empty answer otherwise, so that no query holds the
-    /// adapter's single query slot (SendQuery waits up to 300 s for the answer of the one before).
+    /// adapter's single query slot (SendQuery waits up to 300 s for the answer of the one before);
+    /// answers each File request too, so that no cycle plan alignment waits for a file (up to 120 s).
     /// </summary>
     public class ScatsResponder
     {
@@ -38,6 +39,11 @@ namespace ScatsAdapter.Tests
         /// first, then the rows.
         /// </summary>
         public ConcurrentDictionary<string, string[][]> Tables { get; } = new ConcurrentDictionary<string, string[][]>();
+
+        /// <summary>The content of the files SCATS sends, by name; the open of any other file fails (error 2, not found).</summary>
+        public ConcurrentDictionary<string, string> Files { get; } = new ConcurrentDictionary<string, string>();
+
+        private byte[] _file;
 
         private void Answer(byte[] request)
         {
@@ -76,7 +82,39 @@ namespace ScatsAdapter.Tests
                         PublishQueryAnswer(request, QueryResponseType.Success, i == table.Length - 1, table[i]);
                     }
                     break;
+                case MessageType.File:
+                    AnswerFile(request);
+                    break;
             }
+        }
+
+        /// <summary>
+        /// The open answers the file's length, the first read (sequence 0) all of it as the last segment of
+        /// that sequence, the next read nothing more (the end), the close is acknowledged. Request and
+        /// answer: sequence, type, file type, handle, segment, chunk length, file length or offset, error,
+        /// then the name or the data.
+        /// </summary>
+        private void AnswerFile(byte[] request)
+        {
+            var type = (FileRequestType)request[4];
+            byte[] data = new byte[0];
+            uint length = 0, error = 0;
+            if (type == FileRequestType.Open)
+            {
+                _file = Files.TryGetValue(Encoding.ASCII.GetString(request, 18, request.Length - 18), out var content) ? Encoding.ASCII.GetBytes(content) : null;
+                length = (uint)(_file?.Length ?? 0);
+                error = _file == null ? 2u : 0;
+            }
+            else if (type == FileRequestType.Read && request[3] == 0)
+            {
+                data = _file;
+            }
+            var body = new List<byte> { request[3], request[4], request[5], request[6], (byte)(type == FileRequestType.Read ? 0x80 : 0) };
+            body.AddRange(ScatsUtils.UshortToWordBytes((ushort)data.Length));
+            body.AddRange(ScatsUtils.UintToDoubleWordBytes(length));
+            body.AddRange(ScatsUtils.UintToDoubleWordBytes(error));
+            body.AddRange(data);
+            _fixture.PublishFrame(ScatsUtils.GetMessageBytes(MessageType.File, body.ToArray()));
         }
 
         /// <summary>One answer frame: sequence and session of the request, the info byte (type, bit 6 last record), the fields.</summary>
