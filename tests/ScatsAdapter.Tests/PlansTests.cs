@@ -102,8 +102,9 @@ namespace ScatsAdapter.Tests
             Connect();
 
             Assert.Equal(content, Wait(() => ReadText(path), t => t == content, 30));
-            // No controller code map here: site 305 is the controller. Each of its plans fails on the
-            // OMNIA database in SaveCyclePlans (at the pass whose connection failed to open before it).
+            // No SQL Server here: a failed open leaves the OMNIA connection unopened, so at the next pass
+            // SaveCyclePlans gets the lengths of site 305 (no code map: the site is the controller) and
+            // logs the failure of each plan.
             var plans = Wait(() => Logged.Where(l => l.StartsWith("ControllerID 305 Cycle plan ")).Select(l => l.Split(' ')[4]).Distinct().OrderBy(n => n).ToList(),
                 l => l.Count >= 3, 40);
             Assert.Equal(new[] { "1", "2", "3" }, plans);
