@@ -77,6 +77,8 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
         {
             OmniaDataSource = config.OmniaDataSource;
             LogPath = config.LogPath;
+            // ReadSysLx reads the files SCATS sends from where FileResponse writes them.
+            FileResponse.LogPath = LogPath;
             if (!string.IsNullOrEmpty(LogPath))
             {
                 Directory.CreateDirectory(LogPath);
@@ -123,6 +125,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                 case List<Command> commands:
                     StartStopSignalFeedback(commands);
                     SendSiteStatusRequest(commands);
+                    SendIncidentPlans(commands);
                     break;
                 case Response response:
                     foreach (var asset in response.Content?.Items ?? new List<Asset>())
