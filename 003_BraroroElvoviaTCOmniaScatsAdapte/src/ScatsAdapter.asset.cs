@@ -573,10 +573,15 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
 			var plans = new List<(int Site, Omnia.ScatsMessageLib.DataModel.ActionList ActionList)>();
 			foreach (string[] arrField in tablerecs)
 			{
+				if (arrField.Length < 3)
+				{
+					Logger.Warn("Action lists, incomplete record");
+					continue;
+				}
 				var actionList = new Omnia.ScatsMessageLib.DataModel.ActionList
 				{
-					id = arrField.Length < 3 ? -1 : Omnia.ScatsMessageLib.DataModel.ActionList.GetId(arrField[1]),
-					commands = arrField.Length < 3 ? null : arrField[2]
+					id = Omnia.ScatsMessageLib.DataModel.ActionList.GetId(arrField[1]),
+					commands = arrField[2]
 				};
 				var regions = _dictRegions.Where(r => r.Key.ToString() == arrField[0] || r.Value == arrField[0]).Select(r => r.Key).ToList();
 				if (actionList.id <= 0 || regions.Count == 0)
