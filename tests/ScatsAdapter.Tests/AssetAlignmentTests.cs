@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Braroro.Elvovia.Libs.Serialization;
 using Braroro.Elvovia.TC.Libs.Abstractions.Logging;
 using Braroro.Elvovia.TC.Libs.DataModels;
@@ -38,7 +37,7 @@ namespace ScatsAdapter.Tests
             fixture.Scats.Regions[1] = ("NORTH", new (ushort, byte)[] { (101, 1), (102, 2) });
             fixture.Scats.Tables["regslots"] = new[] { Headings, new[] { "101", "1", "MAIN ST", "4" }, new[] { "102", "2", "PARK RD", "0" } };
             var requests = fixture.Record(fixture.Config.MessageBrokerTopicSendScatsRequests);
-            Connect();
+            fixture.Connect();
 
             foreach (var type in new[] { MessageType.ControllerDetails, MessageType.SiteGraphics })
             {
@@ -57,7 +56,7 @@ namespace ScatsAdapter.Tests
             fixture.Scats.Tables["regslots"] = new[] { Headings, new[] { "103", "1", "A", "4" }, new[] { "103", "1", "A", "4" },
                 new[] { "1x4", "1", "B", "4" }, new[] { "104", "1" }, new[] { "105", "1", "C", "4" } };
             var requests = fixture.Record(fixture.Config.MessageBrokerTopicSendScatsRequests);
-            Connect();
+            fixture.Connect();
 
             Assert.NotEmpty(requests.WaitFor<ScatsMessageContainer>(r => IsRequest(r, MessageType.ControllerDetails, 105), 1, 15));
             var sites = SitesLog(lines => lines.Any(l => l.StartsWith("105,")));
@@ -75,7 +74,7 @@ namespace ScatsAdapter.Tests
             {
                 fixture.Config.DeleteAnagraphic = true;
                 var assetManager = fixture.Record(fixture.Config.MessageBrokerTopicSendToAssetManager);
-                Connect();
+                fixture.Connect();
                 Assert.Contains("site-150", WaitSent(assetManager, RequestType.Delete, "site-150").Select(a => a.ExternalId));
 
                 // The next list comes a whole interval later; two lists read, the first one entirely with the flag off.
@@ -95,7 +94,7 @@ namespace ScatsAdapter.Tests
         public void S4_SiteGraphicsOfARegisteredControllerAddItsSignalGroupsPhasesDetectorsAndStation()
         {
             AddController(110);
-            Connect();
+            fixture.Connect();
             // From the second alignment on (FirstAlign cleared) a new detector of an unknown station also
             // gets the OMNIA database fix: no SQL Server runs here, so it fails, is logged, and the adds go on.
             Assert.True(fixture.Requests.WaitFor<ScatsMessageContainer>(r => ScatsUtils.GetMessageType(r.Data) == MessageType.RegionDetails, 2, 15).Count >= 2);
@@ -109,7 +108,7 @@ namespace ScatsAdapter.Tests
                 "110-1-5", "trafficdetector-110-1", "trafficdetector-110-2" };
             var sent = WaitSent(assetManager, RequestType.Add, expected).Select(a => a.ExternalId).Where(id => id.Contains("110"));
             Assert.Equal(expected.OrderBy(id => id), sent.OrderBy(id => id));
-            var log = Wait(() => ReadLines(assetsLog).Skip(logged).ToList(), lines => lines.Count(l => l.Contains(" ADD ") && l.Contains("-110-")) >= 5);
+            var log = ServiceFixture.Wait(() => ReadLines(assetsLog).Skip(logged).ToList(), lines => lines.Count(l => l.Contains(" ADD ") && l.Contains("-110-")) >= 5);
             Assert.All(expected, id => Assert.Contains(log, l => l.Contains(" ADD ") && l.Contains(" " + id + " ")));
         }
 
@@ -118,7 +117,7 @@ namespace ScatsAdapter.Tests
         {
             AddController(112);
             AddController(113);
-            Connect();
+            fixture.Connect();
             var assetManager = fixture.Record(fixture.Config.MessageBrokerTopicSendToAssetManager);
             fixture.PublishFrame(Graphics(112));
             WaitSent(assetManager, RequestType.Add, "stage-112-1");
@@ -155,7 +154,7 @@ namespace ScatsAdapter.Tests
             var assetManager = fixture.Record(fixture.Config.MessageBrokerTopicSendToAssetManager);
             string registerLog = Path.Combine(FileLogger.Folder, "ASSET_MANAGER.log");
             int logged = ReadLines(registerLog).Count;
-            Connect();
+            fixture.Connect();
             Assert.NotEmpty(requests.WaitFor<ScatsMessageContainer>(r => IsRequest(r, MessageType.ControllerDetails, 120), 1, 15));
 
             // Controller type 8, protocol version 1; graphics without records.
@@ -168,12 +167,6 @@ namespace ScatsAdapter.Tests
                 (add.Type, add.Code, add.DeviceType, add.GetParameter("IntersectionDescription")?.ToString()));
             Assert.Equal((2, 3), (Convert.ToInt32(add.GetParameter("SCATS_REGION")), Convert.ToInt32(add.GetParameter("SCATS_SUB_SYSTEM"))));
             Assert.Contains(ReadLines(registerLog).Skip(logged), l => l.Contains("Add TLC 120 "));
-        }
-
-        /// <summary>Any SCATS frame connects the proxy, which starts the alignment.</summary>
-        private void Connect()
-        {
-            fixture.PublishFrame(ScatsUtils.GetMessageBytes(MessageType.WatchDog));
         }
 
         private static bool IsRequest(ScatsMessageContainer request, MessageType type, int site)
@@ -230,13 +223,13 @@ namespace ScatsAdapter.Tests
         /// <summary>The assets sent in requests of that type, once they hold every one of the external ids (or on timeout).</summary>
         private static List<Asset> WaitSent(TopicRecorder recorder, RequestType type, int timeoutSeconds, params string[] externalIds)
         {
-            return Wait(() => Sent(recorder, type), sent => externalIds.All(id => sent.Any(a => a.ExternalId == id)), timeoutSeconds);
+            return ServiceFixture.Wait(() => Sent(recorder, type), sent => externalIds.All(id => sent.Any(a => a.ExternalId == id)), timeoutSeconds);
         }
 
         /// <summary>The lines of ScatsSites.log, once they match (the file is written anew at each site list).</summary>
         private List<string> SitesLog(Func<List<string>, bool> match)
         {
-            return Wait(() => ReadLines(fixture.Config.LogPath + "ScatsSites.log"), match);
+            return ServiceFixture.Wait(() => ReadLines(fixture.Config.LogPath + "ScatsSites.log"), match);
         }
 
         private static List<string> ReadLines(string path)
@@ -249,17 +242,6 @@ namespace ScatsAdapter.Tests
             {
                 return new List<string>();
             }
-        }
-
-        private static T Wait<T>(Func<T> read, Func<T, bool> done, int timeoutSeconds = 15)
-        {
-            var until = DateTime.Now.AddSeconds(timeoutSeconds);
-            T value;
-            while (!done(value = read()) && DateTime.Now < until)
-            {
-                Thread.Sleep(100);
-            }
-            return value;
         }
     }
 }

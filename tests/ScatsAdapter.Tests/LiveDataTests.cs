@@ -178,7 +178,7 @@ namespace ScatsAdapter.Tests
         {
             var tlc = Put("live-tlc-251", "site-251", AssetType.TrafficLightController);
             var signalGroup = Put("live-sg-251-v1", "signalgroup-vehicular-251-1", AssetType.SignalGroup, tlc.Uid, 1);
-            Connect();
+            fixture.Connect();
             var expected = new SiteStatusRequest { RequestType = SiteStatusRequestType.NormalTLC, RequestSubType = SiteStatusRequestSubType.TLC_Normal };
             expected.DefaultRequestDataOptions.AddRange(new[] { SiteStatusRequestDataOption.StatusMessage, SiteStatusRequestDataOption.StageGapRequest,
                 SiteStatusRequestDataOption.EmergencyStatusDataRequest, SiteStatusRequestDataOption.SystemAttributesRequest, SiteStatusRequestDataOption.CapacityRequest,
@@ -202,7 +202,7 @@ namespace ScatsAdapter.Tests
         public void S12_StopCommandsRequestTheSiteAndJoinTheSubscription()
         {
             var tlc = Put("live-tlc-261", "site-261", AssetType.TrafficLightController);
-            Connect();
+            fixture.Connect();
             var site = new SiteDataTypes { SiteId = 261 };
             site.RequestDataOptions.AddRange(new[] { SiteStatusRequestDataOption.StageCountdownDelta, SiteStatusRequestDataOption.SignalFaults,
                 SiteStatusRequestDataOption.CommError, SiteStatusRequestDataOption.DetectorFaults, SiteStatusRequestDataOption.HardwareAlarm,
@@ -247,13 +247,6 @@ namespace ScatsAdapter.Tests
             var memory = Adapter.GetSiteStatusMemory(siteId);
             memory.Region = region;
             memory.SubSystemNumber = subsystem;
-        }
-
-        /// <summary>Connects the proxy (if no test has yet): a SCATS frame, then its first request.</summary>
-        private void Connect()
-        {
-            fixture.PublishFrame(ScatsUtils.GetMessageBytes(MessageType.WatchDog));
-            Assert.NotEmpty(fixture.Requests.WaitFor<ScatsMessageContainer>(r => true));
         }
 
         private void SendCommands(CommandType type, params string[] assetUids)

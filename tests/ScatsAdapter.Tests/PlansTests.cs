@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
-using System.Threading;
 using Braroro.Elvovia.TC.Libs.Abstractions.Logging;
 using Braroro.Elvovia.TC.Libs.DataModels;
 using Braroro.Elvovia.TC.Omnia.ScatsAdapter;
@@ -44,7 +43,7 @@ namespace ScatsAdapter.Tests
         [Fact]
         public void S13_IncidentPlanAppliedByCommandIsSwitchedOffAtItsEnd()
         {
-            Connect();
+            fixture.Connect();
             // The incident manager is asked for the status of the plans when SCATS first connects.
             Assert.NotEmpty(fixture.Requests.WaitFor<ScatsMessageContainer>(r => r.Data.SequenceEqual(Plan(IncidentPlanActionType.InquireStatus, 0))));
             var requests = fixture.Record(fixture.Config.MessageBrokerTopicSendScatsRequests);
@@ -69,7 +68,7 @@ namespace ScatsAdapter.Tests
             int logged = ReadText(planLog).Length;
             fixture.PublishFrame(ScatsUtils.GetMessageBytes(MessageType.IncidentPlan, new byte[] { 0, (int)IncidentPlanResponseType.StatusUpdate << 3 }
                 .Concat(ScatsUtils.UintToDoubleWordBytes(301)).Concat(new byte[] { 1 }).Concat(ScatsUtils.UshortToWordBytes(1)).Concat(new byte[2]).ToArray()));
-            Assert.Contains("Incident Plan status --> id=301", Wait(() => ReadText(planLog).Substring(logged), t => t.Contains("id=301")));
+            Assert.Contains("Incident Plan status --> id=301", ServiceFixture.Wait(() => ReadText(planLog).Substring(logged), t => t.Contains("id=301")));
 
             // No actions of plan 301 are aligned from the OMNIA database: the OFF request repeats the command's.
             Assert.NotEmpty(requests.WaitFor<ScatsMessageContainer>(r => r.Data.SequenceEqual(Plan(IncidentPlanActionType.REMOVE_INCIDENT_PLAN, 301)), 1, 75));
@@ -80,13 +79,13 @@ namespace ScatsAdapter.Tests
         public void GlobalActionAnswerOfWrongFormatLeavesTheQueriesGoing()
         {
             fixture.Scats.Tables["GlobalAction"] = new[] { new[] { "Name", "Ident", "OnAction", "OffAction" }, new[] { "PLAN 302", "3O2", "31" } };
-            Connect();
+            fixture.Connect();
 
             // Asked when SCATS first connects: the alignment fails (on the row, or before it on the OMNIA
             // database) apart from the SCATS messages, and the queries after it are sent.
             var requests = fixture.Requests;
             Assert.NotEmpty(requests.WaitFor<ScatsMessageContainer>(IsGlobalActionQuery));
-            Assert.NotEmpty(Wait(() => requests.Messages<ScatsMessageContainer>().SkipWhile(r => !IsGlobalActionQuery(r)).Skip(1)
+            Assert.NotEmpty(ServiceFixture.Wait(() => requests.Messages<ScatsMessageContainer>().SkipWhile(r => !IsGlobalActionQuery(r)).Skip(1)
                 .Where(r => ScatsUtils.GetMessageType(r.Data) == MessageType.DatabaseQuery).ToList(), l => l.Any(), 20));
         }
 
@@ -99,23 +98,16 @@ namespace ScatsAdapter.Tests
             File.Delete(path);
             fixture.Scats.Files["WEST_sys.lx"] = content;
             fixture.Scats.Regions[5] = ("WEST", new (ushort, byte)[] { (305, 1) });
-            Connect();
+            fixture.Connect();
 
-            Assert.Equal(content, Wait(() => ReadText(path), t => t == content, 30));
+            Assert.Equal(content, ServiceFixture.Wait(() => ReadText(path), t => t == content, 30));
             // No SQL Server here: a failed open leaves the OMNIA connection unopened, so at the next pass
             // SaveCyclePlans gets the lengths of site 305 (no code map: the site is the controller) and
             // logs the failure of each plan.
-            var plans = Wait(() => Logged.Where(l => l.StartsWith("ControllerID 305 Cycle plan ")).Select(l => l.Split(' ')[4]).Distinct().OrderBy(n => n).ToList(),
+            var plans = ServiceFixture.Wait(() => Logged.Where(l => l.StartsWith("ControllerID 305 Cycle plan ")).Select(l => l.Split(' ')[4]).Distinct().OrderBy(n => n).ToList(),
                 l => l.Count >= 3, 40);
             Assert.Equal(new[] { "1", "2", "3" }, plans);
             Assert.Contains(Logged, l => l.Contains("WEST_sys.lx at line 1 contains invalid") && l.EndsWith("(40,50,70,90)"));
-        }
-
-        /// <summary>Connects the proxy (if no test has yet): a SCATS frame, then its first request.</summary>
-        private void Connect()
-        {
-            fixture.PublishFrame(ScatsUtils.GetMessageBytes(MessageType.WatchDog));
-            Assert.NotEmpty(fixture.Requests.WaitFor<ScatsMessageContainer>(r => true));
         }
 
         /// <summary>The request frame of the incident plan action, with the actions the tests use.</summary>
@@ -143,17 +135,6 @@ namespace ScatsAdapter.Tests
             {
                 return "";
             }
-        }
-
-        private static T Wait<T>(Func<T> read, Func<T, bool> done, int timeoutSeconds = 15)
-        {
-            var until = DateTime.Now.AddSeconds(timeoutSeconds);
-            T value;
-            while (!done(value = read()) && DateTime.Now < until)
-            {
-                Thread.Sleep(100);
-            }
-            return value;
         }
 
         private class LogCapture : ILogEventSink

@@ -10,6 +10,8 @@ using Braroro.Elvovia.TC.Libs.Messaging;
 using Braroro.Elvovia.TC.Libs.WindowsServiceChassis;
 using Braroro.Elvovia.TC.Omnia.ScatsAdapter;
 using Braroro.Elvovia.TC.Omnia.ScatsAdapter.Config;
+using Braroro.Elvovia.TC.Omnia.ScatsMessageLib;
+using Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser;
 using StackExchange.Redis;
 using Xunit;
 
@@ -56,6 +58,25 @@ namespace ScatsAdapter.Tests
         public void PublishFrame(byte[] frame, string topic = null)
         {
             Broker.Send(topic ?? Config.MessageBrokerIncomingTopics[0], new ScatsMessageContainer { Data = frame });
+        }
+
+        /// <summary>Connects the proxy (if no test has yet): a SCATS frame, then its first request.</summary>
+        public void Connect()
+        {
+            PublishFrame(ScatsUtils.GetMessageBytes(MessageType.WatchDog));
+            Assert.NotEmpty(Requests.WaitFor<ScatsMessageContainer>(r => true));
+        }
+
+        /// <summary>Reads until done holds or the time is up, and returns the last value read.</summary>
+        public static T Wait<T>(Func<T> read, Func<T, bool> done, int timeoutSeconds = 15)
+        {
+            var until = DateTime.Now.AddSeconds(timeoutSeconds);
+            T value;
+            while (!done(value = read()) && DateTime.Now < until)
+            {
+                Thread.Sleep(100);
+            }
+            return value;
         }
 
         /// <summary>Starts recording the messages published on the topic from now on.</summary>
