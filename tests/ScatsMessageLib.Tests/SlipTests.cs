@@ -1,5 +1,7 @@
 using System;
+using System.Linq;
 using Braroro.Elvovia.TC.Omnia.ScatsMessageLib;
+using Braroro.Elvovia.TC.Omnia.ScatsMessageLib.DataModel;
 using Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser;
 using Xunit;
 using static ScatsMessageLib.Tests.Bytes;
@@ -67,6 +69,20 @@ namespace ScatsMessageLib.Tests
             var tag = Assert.Single(response.Tags);
             Assert.Equal((5, 7u), (tag.SiteId, tag.TagId));
             Assert.Equal(Hex("01 02 03 04 05 06 07 08"), tag.ExtendingTagData);
+        }
+
+        [Fact]
+        public void IncidentPlanActionListsAreSplitAtEachNul()
+        {
+            var response = new IncidentPlanResponse();
+            response.MergeFrom(Frame(MessageType.IncidentPlan, "01 02", Ascii("Central: 31:\0ACT1;note\0ACT2\0\0Region NORTH: 41:5\0ACT3\0\0")), ProtocolVersion);
+            Assert.Equal(2, response.ActionData.Count);
+            var central = Assert.Single(response.ActionData[0].ActionList);
+            Assert.Equal((SourceType.CentralManager, 31), (response.ActionData[0].SourceType, central.ActionListNumber));
+            Assert.Equal(new[] { ("ACT1", "note"), ("ACT2", null) }, central.Actions.Select(a => (a.Action, a.Comment)));
+            var region = Assert.Single(response.ActionData[1].ActionList);
+            Assert.Equal((SourceType.Region, "NORTH", 41, 5), (response.ActionData[1].SourceType, response.ActionData[1].RegionName, region.ActionListNumber, region.TimeConstraint));
+            Assert.Equal("ACT3", Assert.Single(region.Actions).Action);
         }
     }
 }

@@ -150,7 +150,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
             lines = lines.Substring(idx + 1);
 
             //Time Constraint
-            idx = lines.IndexOf("\0");
+            idx = lines.IndexOf('\0');
             // A missing or non-numeric time constraint leaves it unset, but the text up to the NUL
             // is still consumed.
             if (idx > 0 && int.TryParse(lines.Substring(0, idx), out int timeConstraint))
@@ -163,7 +163,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
             while (lines.Length > 0)
             {
               var action = new IncidentPlanAction();
-              idx = lines.IndexOf("\0");
+              idx = lines.IndexOf('\0');
               // With no NUL left, the rest of the text is taken as the last action.
               idx = idx > 0 ? idx : lines.Length;
               var act = lines.Substring(0, idx);
