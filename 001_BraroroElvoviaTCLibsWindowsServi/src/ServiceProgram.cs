@@ -19,6 +19,7 @@ namespace Braroro.Elvovia.TC.Libs.WindowsServiceChassis
         public static void Main(IDependencyFactory dependencyFactory)
         {
             var cancellation = new CancellationTokenSource();
+            var exitCode = 0;
 
             try
             {
@@ -55,6 +56,7 @@ namespace Braroro.Elvovia.TC.Libs.WindowsServiceChassis
             catch (Exception ex)
             {
                 Logger.Error(ex);
+                exitCode = -1;
 
                 // Rethrown after logging, but the finally block still runs and ends the process.
                 throw;
@@ -63,12 +65,11 @@ namespace Braroro.Elvovia.TC.Libs.WindowsServiceChassis
             {
                 // cancel any possibly running tasks started by service so graceful exit will happen
                 cancellation?.Cancel();
-                // Exit is always called with -1, whether the run ended normally or by an
-                // exception.
                 cancellation?.Dispose();
 
-                // exit here so after Start returns all threads are joined) and exit code is checked
-                Environment.Exit(-1);
+                // exit here so after Start returns all threads are joined) and exit code is checked:
+                // 0 after a normal stop, -1 after an exception
+                Environment.Exit(exitCode);
             }
         }
     }
