@@ -139,6 +139,7 @@ namespace PostinoLib
       int i, addr = -7;
       int free = -7;
 
+      _mtxMail.WaitOne();
       for(i=0;i<nActualMailBoxes;i++)
       {
         if(MAIL_BOX[i].m_strName == name)
@@ -168,6 +169,7 @@ namespace PostinoLib
             nActualMailBoxes = free+1;
         }
       }
+      _mtxMail.ReleaseMutex();
       
       return addr;
     }
@@ -183,8 +185,6 @@ namespace PostinoLib
         ec = -5;
       else if (0 > addr || nActualMailBoxes <= addr)
         ec = -3;
-      else if (MAIL_BOX[addr].MAIL.Count >= DIM_MSG_MAIL)
-        ec = -1;
       else
       {
         var data = new byte[len];
@@ -192,7 +192,10 @@ namespace PostinoLib
           data[i] = buffer[i];
 
         _mtxMail.WaitOne();
-        MAIL_BOX[addr].MAIL.Add(data);
+        if (MAIL_BOX[addr].MAIL.Count >= DIM_MSG_MAIL)
+          ec = -1;
+        else
+          MAIL_BOX[addr].MAIL.Add(data);
         _mtxMail.ReleaseMutex();
       }
 
@@ -207,14 +210,20 @@ namespace PostinoLib
 
       if (Info_MAIL(addr) < 0)
         ec = -3;
-      else if (MAIL_BOX[addr].MAIL.Count <= 0)
-        ec = -4;
       else
       {
         _mtxMail.WaitOne();
-        buffer = MAIL_BOX[addr].MAIL[0];
-        MAIL_BOX[addr].MAIL.RemoveAt(0); 
-        _mtxMail.ReleaseMutex();
+        try
+        {
+          if (MAIL_BOX[addr].MAIL.Count <= 0)
+            return -4;
+          buffer = MAIL_BOX[addr].MAIL[0];
+          MAIL_BOX[addr].MAIL.RemoveAt(0); 
+        }
+        finally
+        {
+          _mtxMail.ReleaseMutex();
+        }
 
         // copied from PostinoLib 2.3 32Bit version
         ec = buffer.Length;
@@ -230,14 +239,21 @@ namespace PostinoLib
 
       if (Info_MAIL(addr) < 0)
         ec = -3;
-      else if (MAIL_BOX[addr].MAIL.Count <= 0)
-        ec = -4;
       else
       {
+        byte[] data;
         _mtxMail.WaitOne();
-        var data = MAIL_BOX[addr].MAIL[0];
-        MAIL_BOX[addr].MAIL.RemoveAt(0); 
-        _mtxMail.ReleaseMutex();
+        try
+        {
+          if (MAIL_BOX[addr].MAIL.Count <= 0)
+            return -4;
+          data = MAIL_BOX[addr].MAIL[0];
+          MAIL_BOX[addr].MAIL.RemoveAt(0); 
+        }
+        finally
+        {
+          _mtxMail.ReleaseMutex();
+        }
 
         if(data.Length > len)
           ec = len;
