@@ -1,4 +1,5 @@
 using System.Net.Sockets;
+using System.Text;
 using IPCLib;
 using Xunit;
 
@@ -72,5 +73,16 @@ public class Framing
             }
         }
         finally { a.Close_SPX(); b.Close_SPX(); }
+    }
+
+    [Fact]
+    public void MailWithoutMailboxReadsBackItsBody()
+    {
+        TCP_Mail sent = new TCP_Mail { Msg = Encoding.ASCII.GetBytes("body") };
+        sent.FillBuffer();
+        TCP_Mail read = new TCP_Mail { Buffer = sent.Buffer };
+        read.FillData();
+        Assert.Equal(new byte[12], read.Mail);
+        Assert.Equal("body", Encoding.ASCII.GetString(read.Msg));
     }
 }

@@ -32,11 +32,12 @@ namespace IPCLib
 			Array.Copy(Name, 0, Buffer, iOffset, Name.Length);
 			iOffset += LengthLoginName;
 
-			// An empty mailbox is written as a single zero byte, so the buffer keeps 11 unused
-			// trailing bytes.
+			// An empty mailbox is written as a zero byte; the field keeps its 12 bytes, so the
+			// body starts at 112, where FillData reads it.
 			if(Mail[0] == 0)
 			{
-				Buffer[iOffset++] = 0;
+				Buffer[iOffset] = 0;
+				iOffset += LengthProcessName;
 			}
 			else
 			{
