@@ -1,5 +1,6 @@
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using IPCLib;
 using Xunit;
 
@@ -73,6 +74,24 @@ public class Framing
             }
         }
         finally { a.Close_SPX(); b.Close_SPX(); }
+    }
+
+    [Fact]
+    public void StartByteEndingAReadStillStartsTheMessage()
+    {
+        CIPC s = Ipc.Start(21960, "TCP5T P21980 stx etx");
+        try
+        {
+            using (TcpClient raw = new TcpClient("127.0.0.1", 21960) { NoDelay = true })
+            {
+                Ipc.Up(s, "P21980");
+                raw.GetStream().Write(new byte[] { 2 }, 0, 1);  // STX alone, then length, body, ETX
+                Thread.Sleep(300);
+                raw.GetStream().Write(new byte[] { 9, 0, (byte)'s', (byte)'p', (byte)'l', (byte)'i', (byte)'t', 3 }, 0, 8);
+                Assert.Equal("split", Ipc.Receive(s));
+            }
+        }
+        finally { s.Close_SPX(); }
     }
 
     [Fact]

@@ -239,7 +239,7 @@ namespace IPCLib
                 {
                     // prima situazione da trattare:
                     // non sono ancora a conoscenza del numero di caratteri che dovrò ricevere
-                    if (CharAttesi == 0)
+                    if (CharAttesi <= 0)
                     {
                         if (m_bNaked)
                         {
@@ -248,17 +248,17 @@ namespace IPCLib
                         else
                         {
                             // se previsto STX, c'è da trovarlo
-                            if (iStx != -1)
+                            if (iStx != -1 && CharAttesi == 0)
                             {
                                 if (buffer[i] != iStx)
                                 {                                   // se non c'è continua a cercarlo
                                     for (; (i < bytesRead) && (buffer[i] != iStx); i++) ;
                                     TraceMsg(buffer, 0, i, true);
                                     ipc.Trace(i.ToString() + " B discarded waiting for start byte STX", this);
-                                    if (i + 2 >= bytesRead) break;
+                                    if (i >= bytesRead) break;
                                 }
 
-                                i++;
+                                if (++i == bytesRead) { CharAttesi = -1; break; }  // -1: STX ended the read, its length comes next
                             }
                             // altrimenti da intendere come il primo chr
 
