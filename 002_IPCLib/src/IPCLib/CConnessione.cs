@@ -788,6 +788,8 @@ namespace IPCLib
                         bool bRC = cs.Init();
                         if (bRC)
                         {
+                            cs.m_Socket.Close();
+                            ipc.ReleasePort(cs.m_iMiaPorta);
                             ipc.Trace("CheckClient init error", this);
                             ipc.SPXTCP_ErrorCode = 1002;
                             return;

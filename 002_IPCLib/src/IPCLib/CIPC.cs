@@ -176,9 +176,10 @@ namespace IPCLib
 		private Boolean ReadConnectionList()
 		{
             Boolean vRet = true;
+            TextReader tr = null;
 			try 
 			{
-				TextReader tr = new StreamReader (strInitFile);
+				tr = new StreamReader (strInitFile);
 				for (int vC=1;vC<ListaProcessi.Count; vC++)
 				{
 					ListaProcessi[vC].bChanged=true;
@@ -356,12 +357,13 @@ namespace IPCLib
                 // empty list.
                 string s = "###Errore: " + ex.ToString();
                 vRet = false;
+                if (tr != null) tr.Close();
                 //probabilmente il file non esiste
                 //allora lo crea
 				try  
 				{
-					TextWriter tr = new StreamWriter (strInitFile, true);
-					tr.Close();
+					TextWriter tw = new StreamWriter (strInitFile, true);
+					tw.Close();
 				} 
 				catch (Exception e1) 
 				{
