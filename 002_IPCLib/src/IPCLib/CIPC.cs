@@ -1100,8 +1100,8 @@ namespace IPCLib
                     {
                         // With a mail name present, the mail field and the payload are copied
                         // together from offset 100, behind a one-byte length that counts itself,
-                        // STX and ETX. For a 150-byte mail this gives 51, or 49 when the peer-port
-                        // check is off.
+                        // STX and ETX. For a 150-byte mail this gives 51, 53 with STX and ETX, two
+                        // less when the peer-port check is off.
                         len = iRet - 100 + 1 + pos;
                         // When the peer port is not checked, bytes 110-111 of the mail field are
                         // squeezed out by shifting the rest of the buffer down two places, and the
