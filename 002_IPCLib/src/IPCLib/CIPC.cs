@@ -176,9 +176,10 @@ namespace IPCLib
 		private Boolean ReadConnectionList()
 		{
             Boolean vRet = true;
+            TextReader tr = null;
 			try 
 			{
-				TextReader tr = new StreamReader (strInitFile);
+				tr = new StreamReader (strInitFile);
 				for (int vC=1;vC<ListaProcessi.Count; vC++)
 				{
 					ListaProcessi[vC].bChanged=true;
@@ -356,12 +357,13 @@ namespace IPCLib
                 // empty list.
                 string s = "###Errore: " + ex.ToString();
                 vRet = false;
+                if (tr != null) tr.Close();
                 //probabilmente il file non esiste
                 //allora lo crea
 				try  
 				{
-					TextWriter tr = new StreamWriter (strInitFile, true);
-					tr.Close();
+					TextWriter tw = new StreamWriter (strInitFile, true);
+					tw.Close();
 				} 
 				catch (Exception e1) 
 				{
@@ -1098,8 +1100,8 @@ namespace IPCLib
                     {
                         // With a mail name present, the mail field and the payload are copied
                         // together from offset 100, behind a one-byte length that counts itself,
-                        // STX and ETX. For a 150-byte mail this gives 51, or 49 when the peer-port
-                        // check is off.
+                        // STX and ETX. For a 150-byte mail this gives 51, 53 with STX and ETX, two
+                        // less when the peer-port check is off.
                         len = iRet - 100 + 1 + pos;
                         // When the peer port is not checked, bytes 110-111 of the mail field are
                         // squeezed out by shifting the rest of the buffer down two places, and the
