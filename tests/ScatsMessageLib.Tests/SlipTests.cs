@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 using Braroro.Elvovia.TC.Omnia.ScatsMessageLib;
 using Braroro.Elvovia.TC.Omnia.ScatsMessageLib.DataModel;
 using Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser;
@@ -83,6 +84,17 @@ namespace ScatsMessageLib.Tests
             var region = Assert.Single(response.ActionData[1].ActionList);
             Assert.Equal((SourceType.Region, "NORTH", 41, 5), (response.ActionData[1].SourceType, response.ActionData[1].RegionName, region.ActionListNumber, region.TimeConstraint));
             Assert.Equal("ACT3", Assert.Single(region.Actions).Action);
+        }
+
+        [Theory(Timeout = 5000)]
+        [InlineData(SiteGraphicsRecordType.DetectorFeeder)]
+        [InlineData(SiteGraphicsRecordType.RailwayLine)]
+        public async Task LineRecordsEndAtATailTooShortForAPoint(SiteGraphicsRecordType type)
+        {
+            var response = new SiteGraphicsResponse();
+            byte[] frame = Frame(MessageType.SiteGraphics, "00 00 05", ((int)type).ToString("X2") + " 41 60 60 60 25 60 60");
+            await Task.Run(() => response.MergeFrom(frame, ProtocolVersion));
+            Assert.Equal(type, Assert.Single(response.Data).Key);
         }
     }
 }

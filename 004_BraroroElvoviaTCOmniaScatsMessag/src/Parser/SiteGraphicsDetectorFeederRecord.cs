@@ -82,11 +82,15 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
                 {
                     DataModel.Polyline points = new DataModel.Polyline();
                     // Each point is 3 bytes. Fewer than 3 bytes left ends the polyline without
-                    // adding it.
+                    // adding it, and those bytes are skipped.
+                    if (resIndex + 2 >= response.Length)
+                    {
+                        resIndex = response.Length;
+                    }
                     while (resIndex+2 < response.Length)
                     {
                         points.Points.Add((int)ScatsUtils.BytesToLong(response, resIndex, 3, out resIndex)); // 3 byte
-                        if (response[resIndex] == 37)// line end found
+                        if (resIndex < response.Length && response[resIndex] == 37)// line end found
                         {
                             detectorFeedersList.Feeders.Add(points);
                             resIndex++;

@@ -60,12 +60,16 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
 
                     // Points are read three bytes at a time until a 0x25 delimiter ends the
                     // polyline. If no delimiter comes before the data runs out, the polyline is
-                    // never added.
+                    // never added, and fewer than three bytes left are skipped.
+                    if (i + 2 >= response.Length)
+                    {
+                        i = response.Length;
+                    }
                     while (i + 2 < response.Length)
                     {
                         poly.Points.Add((int)(ScatsUtils.BytesToLong(response, i, 3, out i)));
 
-                        if (response[i] == 0x25)
+                        if (i < response.Length && response[i] == 0x25)
                         {
                             current.RailwayLines.Add(poly);
                             ++i;
