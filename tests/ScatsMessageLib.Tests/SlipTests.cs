@@ -86,6 +86,15 @@ namespace ScatsMessageLib.Tests
             Assert.Equal("ACT3", Assert.Single(region.Actions).Action);
         }
 
+        [Fact]
+        public void AlarmRecordsStartAtTheirDeclaredLength()
+        {
+            var response = new AlarmResponse();
+            response.MergeFrom(Frame(MessageType.Alarm, "00 16 00 00 00 01 6C A6 39 05 00 00 00 00 6C A6 39 05 01 00 00", Ascii("AB\0"), "04 00 00 00 02"), ProtocolVersion);
+            Assert.Equal(new uint[] { 1, 2 }, response.Alarms.Select(a => a.AlarmId));
+            Assert.Equal("AB", response.Alarms[0].Remarks);
+        }
+
         [Theory(Timeout = 5000)]
         [InlineData(SiteGraphicsRecordType.DetectorFeeder)]
         [InlineData(SiteGraphicsRecordType.RailwayLine)]

@@ -44,7 +44,8 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
             while (position < messageDataLength)
             {
                 // Each record starts with its own byte length. Fields are read only while they
-                // still lie within that length, so short records leave the later fields unset.
+                // still lie within that length, so short records leave the later fields unset;
+                // the next record starts at that length's end.
                 ushort alarmLength = ScatsUtils.ByteToUshort(response, position, out position);
                 int nextAlarmPosition = position + alarmLength;
                 if (position < nextAlarmPosition)
@@ -86,6 +87,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
                         }
                     }
                 }
+                position = nextAlarmPosition;
             }
         }
     }
