@@ -95,6 +95,14 @@ namespace ScatsMessageLib.Tests
             Assert.Equal("AB", response.Alarms[0].Remarks);
         }
 
+        [Fact]
+        public void ExtendedRegionControlModeIsAWord()
+        {
+            var response = new ExtendedRegionDetailsResponse();
+            response.MergeFrom(Frame(MessageType.ExtendedRegionDetails, "03 12 06", Ascii("REG1\0\0"), "08 00 C0 A8 01 0A 1F 90 00 00 00 00 00 00 00"), ProtocolVersion);
+            Assert.Equal((true, "192.168.1.10"), (response.TestRegion, response.IpAddress));
+        }
+
         [Theory(Timeout = 5000)]
         [InlineData(SiteGraphicsRecordType.DetectorFeeder)]
         [InlineData(SiteGraphicsRecordType.RailwayLine)]

@@ -81,7 +81,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
 
                 RegionName = ScatsUtils.BytesToStringWithTrailingZero(response, 6, offset, out offset);
 
-                ushort cmi = ScatsUtils.ByteToUshort(response, offset, out offset);
+                ushort cmi = ScatsUtils.WordBytesToUshort(response, offset, out offset);
                 ControlMode = (ExtendedControllerDetailsControlMode)ScatsUtils.BitsToUshort(cmi, 1, 1);
                 VaxCmsLicensed = ScatsUtils.BitToBool(cmi, 2);
                 DidoLicensed = ScatsUtils.BitToBool(cmi, 3);
