@@ -84,6 +84,10 @@ namespace ScatsMessageLib.Tests
             var region = Assert.Single(response.ActionData[1].ActionList);
             Assert.Equal((SourceType.Region, "NORTH", 41, 5), (response.ActionData[1].SourceType, response.ActionData[1].RegionName, region.ActionListNumber, region.TimeConstraint));
             Assert.Equal("ACT3", Assert.Single(region.Actions).Action);
+
+            // A list with no actions ends at the NUL after its number; the next list follows.
+            response.MergeFrom(Frame(MessageType.IncidentPlan, "01 02", Ascii("Central: 30:\0\031:\0ACT1\0\0")), ProtocolVersion);
+            Assert.Equal(new[] { 0, 1 }, response.ActionData[0].ActionList.Select(l => l.Actions.Count));
         }
 
         [Fact]

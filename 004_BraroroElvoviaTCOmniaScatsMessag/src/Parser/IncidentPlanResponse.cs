@@ -164,7 +164,13 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
             {
               var action = new IncidentPlanAction();
               idx = lines.IndexOf('\0');
-              // With no NUL left, the rest of the text is taken as the last action.
+              // A NUL at once ends a list with no actions; with no NUL left, the rest of the text
+              // is taken as the last action.
+              if (idx == 0)
+              {
+                lines = lines.Substring(1);
+                break;
+              }
               idx = idx > 0 ? idx : lines.Length;
               var act = lines.Substring(0, idx);
               var iPuntoComa = act.IndexOf(";");
