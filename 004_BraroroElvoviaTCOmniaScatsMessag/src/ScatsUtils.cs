@@ -605,8 +605,8 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib
 
         public static bool ScatsVersionSupported(ScatsMessage message, string scatsVersion)
         {
-            // Ordinal string comparison, so "10.0" sorts before "9.0".
-            return scatsVersion.CompareTo(message.MinScatsVersionSuppported) >= 0;
+            // Compared part by part as numbers, so "10.0" is newer than "9.0".
+            return new Version(scatsVersion) >= new Version(message.MinScatsVersionSuppported);
         }
 
         public static string GetSiteExternalId(int siteId)

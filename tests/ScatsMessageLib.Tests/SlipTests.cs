@@ -117,5 +117,11 @@ namespace ScatsMessageLib.Tests
             await Task.Run(() => response.MergeFrom(frame, ProtocolVersion));
             Assert.Equal(type, Assert.Single(response.Data).Key);
         }
+
+        [Fact]
+        public void HostVersionsCompareByNumber()
+        {
+            Assert.Equal(Hex("00 01 07"), new RegionDetailsRequest().GetRequestMessage("10.0.1"));
+        }
     }
 }
