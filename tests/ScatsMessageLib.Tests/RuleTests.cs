@@ -18,6 +18,7 @@ namespace ScatsMessageLib.Tests
         {
             yield return new object[] { new DatabaseQueryRequest("SELECT 1"), "6.4.1", "not supported" };
             yield return new object[] { new LocksAndTrimsRequest { SiteId = 5, UserId = 7 }, ProtocolVersion, "not supported" };
+            yield return new object[] { new LocksAndTrimsRequest { SiteId = 5, UserId = 7, MarriageDivorce = new MarriageDivorce { MarriageDivorceLockDuration = 30 } }, "6.9.3", "MarriageDivorceSelection" };
             yield return new object[] { new SiteGraphicsRequest { SiteId = 0 }, ProtocolVersion, "site id" };
             yield return new object[] { new DwellRequest { SequenceNumber = 1, UserId = 7, SiteId = 5, DwellDuration = 901 }, ProtocolVersion, "DwellDuration" };
             yield return new object[] { new RegisterServerRequest { NewMessageType1 = 100 }, ProtocolVersion, "NewMessageType1" };

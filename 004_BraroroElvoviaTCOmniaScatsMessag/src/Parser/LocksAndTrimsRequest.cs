@@ -234,8 +234,6 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
             }
             if (MarriageDivorce != null)
             {
-                // Throws when MarriageDivorceSelection has no value; a null here is not checked by
-                // validation.
                 lsBytes.Add((byte)MarriageDivorce.MarriageDivorceSelection.Value);
                 if (Trim)//Force lock=0 in case of Trim
                 {
@@ -293,7 +291,9 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
 
         private string MariageDivorceLockTimeValidation()
         {
-            if ((MarriageDivorce == null) || (MarriageDivorce.PermanentMarriageDivorceLock)) return null;
+            if (MarriageDivorce == null) return null;
+            var strError = ScatsValidation.NotNullValidation(MarriageDivorce.MarriageDivorceSelection, "MarriageDivorceSelection");
+            if ((strError != null) || (MarriageDivorce.PermanentMarriageDivorceLock)) return strError;
             return ScatsValidation.RangeAndSpecificValueValidation((int)MarriageDivorce.MarriageDivorceLockDuration, 0, LocksAndTrimsRequest.MaxDuration, LocksAndTrimsRequest.PermanentDurationValue, "MarriageDivorceLockDuration");
         }
 
