@@ -29,10 +29,9 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.DataModel
             if (split[1] != "")  // ignore entries with timeout
                 return -1;
 
-            // If the number part does not parse, this returns 0, not -1.
             var ok = Int32.TryParse(split[0], out var id);
 
-            return id;
+            return ok ? id : -1;
         }
     }
 }

@@ -26,7 +26,10 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
         /// <returns></returns>
         public byte[] GetRemainderCopy()
         {
-            return remainder.ToArray();
+            lock(lockObj)
+            {
+                return remainder.ToArray();
+            }
         }
 
         /// <summary>
