@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 using Braroro.Elvovia.TC.Omnia.ScatsMessageLib;
 using Braroro.Elvovia.TC.Omnia.ScatsMessageLib.DataModel;
 using Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser;
@@ -83,6 +84,44 @@ namespace ScatsMessageLib.Tests
             var region = Assert.Single(response.ActionData[1].ActionList);
             Assert.Equal((SourceType.Region, "NORTH", 41, 5), (response.ActionData[1].SourceType, response.ActionData[1].RegionName, region.ActionListNumber, region.TimeConstraint));
             Assert.Equal("ACT3", Assert.Single(region.Actions).Action);
+
+            // A list with no actions ends at the NUL after its number; the next list follows.
+            response.MergeFrom(Frame(MessageType.IncidentPlan, "01 02", Ascii("Central: 30:\0\031:\0ACT1\0\0")), ProtocolVersion);
+            Assert.Equal(new[] { 0, 1 }, response.ActionData[0].ActionList.Select(l => l.Actions.Count));
+        }
+
+        [Fact]
+        public void AlarmRecordsStartAtTheirDeclaredLength()
+        {
+            var response = new AlarmResponse();
+            response.MergeFrom(Frame(MessageType.Alarm, "00 16 00 00 00 01 6C A6 39 05 00 00 00 00 6C A6 39 05 01 00 00", Ascii("AB\0"), "04 00 00 00 02"), ProtocolVersion);
+            Assert.Equal(new uint[] { 1, 2 }, response.Alarms.Select(a => a.AlarmId));
+            Assert.Equal("AB", response.Alarms[0].Remarks);
+        }
+
+        [Fact]
+        public void ExtendedRegionControlModeIsAWord()
+        {
+            var response = new ExtendedRegionDetailsResponse();
+            response.MergeFrom(Frame(MessageType.ExtendedRegionDetails, "03 12 06", Ascii("REG1\0\0"), "08 00 C0 A8 01 0A 1F 90 00 00 00 00 00 00 00"), ProtocolVersion);
+            Assert.Equal((true, "192.168.1.10"), (response.TestRegion, response.IpAddress));
+        }
+
+        [Theory(Timeout = 5000)]
+        [InlineData(SiteGraphicsRecordType.DetectorFeeder)]
+        [InlineData(SiteGraphicsRecordType.RailwayLine)]
+        public async Task LineRecordsEndAtATailTooShortForAPoint(SiteGraphicsRecordType type)
+        {
+            var response = new SiteGraphicsResponse();
+            byte[] frame = Frame(MessageType.SiteGraphics, "00 00 05", ((int)type).ToString("X2") + " 41 60 60 60 25 60 60");
+            await Task.Run(() => response.MergeFrom(frame, ProtocolVersion));
+            Assert.Equal(type, Assert.Single(response.Data).Key);
+        }
+
+        [Fact]
+        public void HostVersionsCompareByNumber()
+        {
+            Assert.Equal(Hex("00 01 07"), new RegionDetailsRequest().GetRequestMessage("10.0.1"));
         }
     }
 }
