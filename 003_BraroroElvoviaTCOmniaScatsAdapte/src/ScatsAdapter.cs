@@ -249,6 +249,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
             List<Command> cmds = new List<Command>();
 
             lock (_lockActiveIncidents)
+            lock (_lockIncidentPlan)
             {
                 foreach(KeyValuePair<int, DateTime> entry in _dictActiveIncidents)
                 {
