@@ -326,12 +326,20 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                     try
                     {
                         CheckIncidentPlansToRemove();
+                    }
+                    catch (Exception ex)
+                    {
+                        // A failed check is logged; the next one follows after the delay.
+                        Logger.Error("Error during TaskRemoveIncidentPlans", ex);
+                    }
+                    try
+                    {
                         Task.Delay(TimeSpan.FromSeconds(1), token.Token).Wait();
                     }
                     catch
                     {
-                        // Any exception, including the cancellation thrown by the delay, ends the
-                        // loop; the token is disposed once the loop exits.
+                        // The cancellation thrown by the delay ends the loop; the token is
+                        // disposed once the loop exits.
                         break;
                     }
                 }
