@@ -172,8 +172,8 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
 		}
 
 		/// <summary>
-		/// Runs in an endless background loop and reloads every 10 minutes. If an exception is
-		/// thrown, the sleep is skipped and the loop retries immediately.
+		/// Runs in an endless background loop and reloads every 10 minutes. A failed load is
+		/// logged and tried again after the same pause.
 		/// </summary>
 		private void LoadFromDB()
 		{
@@ -185,13 +185,12 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
 					{
 						LoadIncidents();
 						LoadActionLists();
-
-						System.Threading.Thread.Sleep(TimeSpan.FromMinutes(10));
 					}
 					catch (Exception ex)
 					{
 						Logger.Error("Error during LoadFromDb", ex);
 					}
+					System.Threading.Thread.Sleep(TimeSpan.FromMinutes(10));
 				}
 			});
 		}

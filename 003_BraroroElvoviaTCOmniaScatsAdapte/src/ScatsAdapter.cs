@@ -362,14 +362,12 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                     try
                     {
                         QueryGlobalActions(new CancellationTokenSource());
-                        // If the query itself throws, the sleep is skipped and the next query
-                        // follows immediately.
-                        System.Threading.Thread.Sleep(TimeSpan.FromMinutes(config.AskIncidentPlansAnagraphicIntervalMinutes));
                     }
                     catch (Exception ex)
                     {
                         Logger.Error("Error during TaskAlignIncidentPlans", ex);
                     }
+                    System.Threading.Thread.Sleep(TimeSpan.FromMinutes(config.AskIncidentPlansAnagraphicIntervalMinutes));
                 }
             });
 
