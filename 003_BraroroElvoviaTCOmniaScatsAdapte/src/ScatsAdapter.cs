@@ -401,8 +401,8 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
         }
 
         /// <summary>
-        /// Returns null when opening the connection or the query fails, because every exception is
-        /// swallowed.
+        /// Returns null when opening the connection or the query fails; the failure is logged and the
+        /// connection closed.
         /// </summary>
         private DataTable RetrieveIncidentPlansFromDB()
         {
@@ -428,13 +428,16 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                     }
                 }
 
-                // On failure this close is skipped and _dbOmniaConnection keeps the opened
-                // connection.
                 _dbOmniaConnection.Close();
                 _dbOmniaConnection.Dispose();
                 _dbOmniaConnection = null;
             }
-            catch { }
+            catch (Exception e)
+            {
+                Logger.Error($"Incident plans db exception: {e.Message}");
+                _dbOmniaConnection?.Dispose();
+                _dbOmniaConnection = null;
+            }
 
             return dt;
         }
