@@ -622,6 +622,8 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
 					catch (Exception e)
 					{
 						Logger.Warn("Align action lists failed: " + e.Message);
+						_dbOmniaConnection?.Dispose();
+						_dbOmniaConnection = null;
 					}
 				}
 			});

@@ -548,6 +548,8 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                 catch (Exception ex)
                 {
                     Logger.Warn("Align Incident Plans failed: " + ex);
+                    _dbOmniaConnection?.Dispose();
+                    _dbOmniaConnection = null;
                     return;
                 }
 
