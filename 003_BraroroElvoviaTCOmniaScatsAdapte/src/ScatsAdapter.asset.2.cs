@@ -386,6 +386,9 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                 catch (Exception e)
                 {
                     Logger.Error(e.Message);
+                    // A file left partway leaves its connection set: it is closed here, as at the end of a file.
+                    _dbOmniaConnection?.Dispose();
+                    _dbOmniaConnection = null;
                 }
             }
         }

@@ -101,12 +101,10 @@ namespace ScatsAdapter.Tests
             fixture.Connect();
 
             Assert.Equal(content, ServiceFixture.Wait(() => ReadText(path), t => t == content, 30));
-            // No SQL Server here: a failed open leaves the OMNIA connection unopened, so at the next pass
-            // SaveCyclePlans gets the lengths of site 305 (no code map: the site is the controller) and
-            // logs the failure of each plan.
-            var plans = ServiceFixture.Wait(() => Logged.Where(l => l.StartsWith("ControllerID 305 Cycle plan ")).Select(l => l.Split(' ')[4]).Distinct().OrderBy(n => n).ToList(),
-                l => l.Count >= 3, 40);
-            Assert.Equal(new[] { "1", "2", "3" }, plans);
+            // No SQL Server here: the OMNIA connection is opened at the FCL line of subsystem 1 and the failed
+            // open is logged at each pass; no cycle plan is written over the unopened connection.
+            Assert.True(ServiceFixture.Wait(() => Logged.Count(l => l.StartsWith("A network-related")), n => n >= 2, 40) >= 2);
+            Assert.DoesNotContain(Logged, l => l.StartsWith("ControllerID 305 Cycle plan "));
             Assert.Contains(Logged, l => l.Contains("WEST_sys.lx at line 1 contains invalid") && l.EndsWith("(40,50,70,90)"));
         }
 
