@@ -201,10 +201,10 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                         }
                     }
 
-                    if (siteStatusRequest != null)
+                    if (siteStatusRequest != null && (commands == null || siteStatusRequest.Sites.Any()))
                     {
-                        // Only the per-command request is sent here; the merged subscription is
-                        // not resent.
+                        // Only the per-command request is sent here, and only with a site; the
+                        // merged subscription is not resent.
                         this.SendScatsRequest(siteStatusRequest);
                     }
                 }
