@@ -250,7 +250,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                     // other kind of payload.
                     if (diagnoseStatus.Items.Any())
                     {
-                        _counterTlcDiagno += diagnoseStatus.Items.Count;
+                        System.Threading.Interlocked.Add(ref _counterTlcDiagno, diagnoseStatus.Items.Count);
                         siteStatusCommunicator.Send(diagnoseStatus, null);
                     }
 
@@ -258,7 +258,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                     {
                         // The alarm counter goes up by the number of single alarms across all
                         // assets, not by the number of assets.
-                        _counterTlcAlarm += assetAlarmCollection.Items.SelectMany(ac => ac.Alarms).Count();
+                        System.Threading.Interlocked.Add(ref _counterTlcAlarm, assetAlarmCollection.Items.SelectMany(ac => ac.Alarms).Count());
                         siteStatusCommunicator.Send(null, assetAlarmCollection);
                     }
                 });
