@@ -386,7 +386,8 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                 catch (Exception e)
                 {
                     Logger.Error(e.Message);
-                    // A file left partway leaves its connection set: it is closed here, as at the end of a file.
+                    // A file left partway leaves its connection set: it is closed here, as at
+                    // the end of a file.
                     _dbOmniaConnection?.Dispose();
                     _dbOmniaConnection = null;
                 }

@@ -23,7 +23,8 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
 
 		private System.Collections.Concurrent.ConcurrentDictionary<int, string> _dictRegions;
 		private Dictionary<int, int> _dictTlcCodes;
-		// One for each thread: the incident plan, cycle plan and action list alignments run at the same time.
+		// One for each thread: the incident plan, cycle plan and action list alignments run at
+		// the same time.
 		[ThreadStatic]
 		private static System.Data.SqlClient.SqlConnection _dbOmniaConnection;
 

@@ -461,8 +461,8 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                 try
                 {
                     var dt = RetrieveIncidentPlansFromDB();
-                    // A null table from the query makes AsEnumerable throw, so the whole alignment
-                    // is abandoned and only a warning is logged.
+                    // A null table from the query (its failure logged there) makes AsEnumerable
+                    // throw, so the whole alignment is abandoned with a warning.
                     var dictExisting = dt.AsEnumerable().ToDictionary<System.Data.DataRow, int>(r => r.Field<int>("IncidentPlanID"));
                     _dbOmniaConnection = new SqlConnection(ScatsAdapter.OmniaDataSource);
                     _dbOmniaConnection.Open();
