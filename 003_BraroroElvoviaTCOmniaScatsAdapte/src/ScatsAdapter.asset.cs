@@ -23,7 +23,10 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
 
 		private System.Collections.Concurrent.ConcurrentDictionary<int, string> _dictRegions;
 		private Dictionary<int, int> _dictTlcCodes;
-		private System.Data.SqlClient.SqlConnection _dbOmniaConnection;
+		// One for each thread: the incident plan, cycle plan and action list alignments run at
+		// the same time.
+		[ThreadStatic]
+		private static System.Data.SqlClient.SqlConnection _dbOmniaConnection;
 
 		private Dictionary<int, int> _dictIncidentPlanToGroup;
 		private Dictionary<int, int> _dictActiveGroups;
@@ -172,8 +175,8 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
 		}
 
 		/// <summary>
-		/// Runs in an endless background loop and reloads every 10 minutes. If an exception is
-		/// thrown, the sleep is skipped and the loop retries immediately.
+		/// Runs in an endless background loop and reloads every 10 minutes. A failed load is
+		/// logged and tried again after the same pause.
 		/// </summary>
 		private void LoadFromDB()
 		{
@@ -185,13 +188,12 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
 					{
 						LoadIncidents();
 						LoadActionLists();
-
-						System.Threading.Thread.Sleep(TimeSpan.FromMinutes(10));
 					}
 					catch (Exception ex)
 					{
 						Logger.Error("Error during LoadFromDb", ex);
 					}
+					System.Threading.Thread.Sleep(TimeSpan.FromMinutes(10));
 				}
 			});
 		}
@@ -623,6 +625,8 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
 					catch (Exception e)
 					{
 						Logger.Warn("Align action lists failed: " + e.Message);
+						_dbOmniaConnection?.Dispose();
+						_dbOmniaConnection = null;
 					}
 				}
 			});

@@ -249,6 +249,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
             List<Command> cmds = new List<Command>();
 
             lock (_lockActiveIncidents)
+            lock (_lockIncidentPlan)
             {
                 foreach(KeyValuePair<int, DateTime> entry in _dictActiveIncidents)
                 {
@@ -325,12 +326,20 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                     try
                     {
                         CheckIncidentPlansToRemove();
+                    }
+                    catch (Exception ex)
+                    {
+                        // A failed check is logged; the next one follows after the delay.
+                        Logger.Error("Error during TaskRemoveIncidentPlans", ex);
+                    }
+                    try
+                    {
                         Task.Delay(TimeSpan.FromSeconds(1), token.Token).Wait();
                     }
                     catch
                     {
-                        // Any exception, including the cancellation thrown by the delay, ends the
-                        // loop; the token is disposed once the loop exits.
+                        // The cancellation thrown by the delay ends the loop; the token is
+                        // disposed once the loop exits.
                         break;
                     }
                 }
@@ -353,14 +362,12 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                     try
                     {
                         QueryGlobalActions(new CancellationTokenSource());
-                        // If the query itself throws, the sleep is skipped and the next query
-                        // follows immediately.
-                        System.Threading.Thread.Sleep(TimeSpan.FromMinutes(config.AskIncidentPlansAnagraphicIntervalMinutes));
                     }
                     catch (Exception ex)
                     {
                         Logger.Error("Error during TaskAlignIncidentPlans", ex);
                     }
+                    System.Threading.Thread.Sleep(TimeSpan.FromMinutes(config.AskIncidentPlansAnagraphicIntervalMinutes));
                 }
             });
 
@@ -394,8 +401,8 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
         }
 
         /// <summary>
-        /// Returns null when opening the connection or the query fails, because every exception is
-        /// swallowed.
+        /// Returns null when opening the connection or the query fails; the failure is logged and the
+        /// connection closed.
         /// </summary>
         private DataTable RetrieveIncidentPlansFromDB()
         {
@@ -421,13 +428,16 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                     }
                 }
 
-                // On failure this close is skipped and _dbOmniaConnection keeps the opened
-                // connection.
                 _dbOmniaConnection.Close();
                 _dbOmniaConnection.Dispose();
                 _dbOmniaConnection = null;
             }
-            catch { }
+            catch (Exception e)
+            {
+                Logger.Error($"Incident plans db exception: {e.Message}");
+                _dbOmniaConnection?.Dispose();
+                _dbOmniaConnection = null;
+            }
 
             return dt;
         }
@@ -451,8 +461,8 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                 try
                 {
                     var dt = RetrieveIncidentPlansFromDB();
-                    // A null table from the query makes AsEnumerable throw, so the whole alignment
-                    // is abandoned and only a warning is logged.
+                    // A null table from the query (its failure logged there) makes AsEnumerable
+                    // throw, so the whole alignment is abandoned with a warning.
                     var dictExisting = dt.AsEnumerable().ToDictionary<System.Data.DataRow, int>(r => r.Field<int>("IncidentPlanID"));
                     _dbOmniaConnection = new SqlConnection(ScatsAdapter.OmniaDataSource);
                     _dbOmniaConnection.Open();
@@ -538,6 +548,8 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                 catch (Exception ex)
                 {
                     Logger.Warn("Align Incident Plans failed: " + ex);
+                    _dbOmniaConnection?.Dispose();
+                    _dbOmniaConnection = null;
                     return;
                 }
 

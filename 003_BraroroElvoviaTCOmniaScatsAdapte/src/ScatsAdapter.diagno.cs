@@ -201,10 +201,10 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                         }
                     }
 
-                    if (siteStatusRequest != null)
+                    if (siteStatusRequest != null && (commands == null || siteStatusRequest.Sites.Any()))
                     {
-                        // Only the per-command request is sent here; the merged subscription is
-                        // not resent.
+                        // Only the per-command request is sent here, and only with a site; the
+                        // merged subscription is not resent.
                         this.SendScatsRequest(siteStatusRequest);
                     }
                 }
@@ -250,7 +250,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                     // other kind of payload.
                     if (diagnoseStatus.Items.Any())
                     {
-                        _counterTlcDiagno += diagnoseStatus.Items.Count;
+                        System.Threading.Interlocked.Add(ref _counterTlcDiagno, diagnoseStatus.Items.Count);
                         siteStatusCommunicator.Send(diagnoseStatus, null);
                     }
 
@@ -258,7 +258,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                     {
                         // The alarm counter goes up by the number of single alarms across all
                         // assets, not by the number of assets.
-                        _counterTlcAlarm += assetAlarmCollection.Items.SelectMany(ac => ac.Alarms).Count();
+                        System.Threading.Interlocked.Add(ref _counterTlcAlarm, assetAlarmCollection.Items.SelectMany(ac => ac.Alarms).Count());
                         siteStatusCommunicator.Send(null, assetAlarmCollection);
                     }
                 });
