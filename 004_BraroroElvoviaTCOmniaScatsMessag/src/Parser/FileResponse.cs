@@ -85,6 +85,8 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
             if (ErrorCode != 0)
             {
                 IsReading = false;
+                Reset(null);
+                Reply = null;
                 return;
             }
             if (requestType == FileRequestType.Open)
