@@ -301,7 +301,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                         {
                             // Ask for controller details and site graphics
                             SendControllerDetailsRequest(siteId);
-                            SendSiteGraghicsRequest(siteId);
+                            SendSiteGraphicsRequest(siteId);
                         }
                         writer.WriteLine($"{siteId},{subsystem},\"{intersectionDescriptionString}\",\"{tlcDescriptionString}\",{commsStr}"
                         );

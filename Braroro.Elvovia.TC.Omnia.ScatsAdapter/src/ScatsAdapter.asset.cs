@@ -425,7 +425,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
 			SendScatsRequest(req);
 		}
 
-		private void SendSiteGraghicsRequest(int siteId)
+		private void SendSiteGraphicsRequest(int siteId)
 		{
 			if ((config.LogSite == -1) || (config.LogSite == siteId))
 			{
