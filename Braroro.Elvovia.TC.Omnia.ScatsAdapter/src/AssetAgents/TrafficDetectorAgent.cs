@@ -38,13 +38,13 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.AssetAgents
       {
         // Without the controller asset no detector or station can be associated, so nothing is
         // produced.
-        Asset traficLightControllerAsset = GetTrafficLigtControllerAsset();
-        if (traficLightControllerAsset == null)
+        Asset trafficLightControllerAsset = GetTrafficLightControllerAsset();
+        if (trafficLightControllerAsset == null)
           return newAssets;
 
         // CheckDetector removes each matched entry from this field. After the loop it holds only
         // this controller's detectors that the response did not report.
-        omniaAssets = GetOmniaDetectors(traficLightControllerAsset);
+        omniaAssets = GetOmniaDetectors(trafficLightControllerAsset);
 
         dbOmnia = null;
 
@@ -68,7 +68,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.AssetAgents
             // CheckDetector comes first so its side effects happen for every detector. The
             // database fix runs only when the station is not yet known and this is not the first
             // alignment.
-            if (CheckDetector(detector.DetectorNumber, stationAsset, traficLightControllerAsset) && stationAsset == null && !ScatsAdapter.FirstAlign)
+            if (CheckDetector(detector.DetectorNumber, stationAsset, trafficLightControllerAsset) && stationAsset == null && !ScatsAdapter.FirstAlign)
                  FixMeasurementStationId(response.SiteId, detector.DetectorNumber, stationId, stationExternalId);
           }
           return newAssets;
@@ -82,7 +82,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.AssetAgents
 
       #region Private
 
-      Asset GetTrafficLigtControllerAsset()
+      Asset GetTrafficLightControllerAsset()
       {
         return statusMap.Asset
          .Get(new AssetExternalKey(ScatsUtils.GetSiteExternalId((int)response.SiteId),
