@@ -66,7 +66,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                                 ssm.PhaseDwell = phase;
 
                                 // Dwell notication
-                                EmergencyNotification destinationClosed = new EmergencyNotification
+                                EmergencyNotification dwellNotification = new EmergencyNotification
                                 {
                                     AssociatedAsset = deviceAsset.Uid,
                                     AssociatedSystem = config.OmniaSystemUid,
@@ -75,7 +75,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                                 };
                                 // The notice's Action carries the phase as its integer enum value;
                                 // NONE signals the end of a dwell.
-                                NotifyEmergency(destinationClosed);
+                                NotifyEmergency(dwellNotification);
                             }
                         }
                     }
