@@ -247,7 +247,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
 
 
 
-                var receivesAssetIds = new HashSet<int>();
+                var receivedSiteIds = new HashSet<int>();
 
                 // Log present assets
                 LogAssets("NEW DATA");
@@ -280,7 +280,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                         string intersectionDescriptionString = assetScatsInfo[2];
                         string commsStr = assetScatsInfo[3];
                         string tlcDescriptionString = "";
-                        receivesAssetIds.Add(siteId);
+                        receivedSiteIds.Add(siteId);
                         SiteStatusMemory siteStatus = GetSiteStatusMemory(siteId);
                         siteStatus.IntersectionDescription = intersectionDescriptionString;
                         siteStatus.TlcDescription = tlcDescriptionString;
@@ -317,7 +317,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                 {
                     foreach (Asset asset in assetManagerAssets)
                     {
-                        if (!receivesAssetIds.Contains(int.Parse(asset.ExternalId.Replace("site-", ""))))
+                        if (!receivedSiteIds.Contains(int.Parse(asset.ExternalId.Replace("site-", ""))))
                         {
                             deletedAssets.Add(asset);
                         }
