@@ -130,7 +130,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
 
             void SendNewAssets(List<Asset> newAssets)
             {
-                Logger.Info($"Found {newAssets.Count} TLCs to ADD externalIds {string.Join(",", newAssets.Select(by => by.ExternalId))}");
+                Logger.Info($"Found {newAssets.Count} TLCs to ADD externalIds {string.Join(",", newAssets.Select(a => a.ExternalId))}");
 
                 // Requests are sent in batches of 20 assets each. The same size is used for
                 // updates and deletions.
@@ -151,7 +151,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
 
             void SendUpdatedAssets(List<Asset> updatedAssets)
             {
-                Logger.Info($"Found {updatedAssets.Count} TLCs to UPDATE {string.Join(",", updatedAssets.Select(en => en.Uid))}");
+                Logger.Info($"Found {updatedAssets.Count} TLCs to UPDATE {string.Join(",", updatedAssets.Select(a => a.Uid))}");
 
                 foreach (var assets in updatedAssets.Batch(20))
                 {
