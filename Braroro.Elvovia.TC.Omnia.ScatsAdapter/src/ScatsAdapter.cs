@@ -245,7 +245,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
         /// </summary>
         protected void CheckIncidentPlansToRemove()
         {
-            List<int> ls1 = new List<int>();
+            List<int> lsExpiredIds = new List<int>();
             List<Command> cmds = new List<Command>();
 
             lock (_lockActiveIncidents)
@@ -278,15 +278,15 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
 
                         // Keys are collected and removed after the loop because a Dictionary
                         // cannot be modified while it is enumerated.
-                        ls1.Add(entry.Key);
+                        lsExpiredIds.Add(entry.Key);
                     }                 
                 }
 
-                if(ls1.Count > 0)
+                if(lsExpiredIds.Count > 0)
                 {
-                    Logger.Warn("Disabling incident plans: " + string.Join("-", ls1));
+                    Logger.Warn("Disabling incident plans: " + string.Join("-", lsExpiredIds));
 
-                    foreach (int id in ls1)
+                    foreach (int id in lsExpiredIds)
                     {
                         _dictActiveIncidents.Remove(id);
                         // The group is freed only if the plan has a group mapping and that group
