@@ -72,9 +72,9 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                                 EndTime = null,
                                 Parameters = new List<Parameter>()
                             };
-                            // Only alarm type 1024 carries detector and push-button detail; its
+                            // Only the detector alarm (DA) carries detector and push-button detail; its
                             // parameters are filled only when that detail is present.
-                            if ((ulong)alarmType == 1024 && site.SiteStatus.AlarmDetails.DetectorAlarmsDetails != null)
+                            if (alarmType == AlarmType.DA && site.SiteStatus.AlarmDetails.DetectorAlarmsDetails != null)
                             {
                                 FillDetectorAlarms(alarm, site.SiteStatus.AlarmDetails);
                             }
@@ -83,9 +83,9 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                         else
                         {
                             // ckeck if parameter changes
-                            if ((ulong)alarmType == 1024 && site.SiteStatus.AlarmDetails.DetectorAlarmsDetails != null)
+                            if (alarmType == AlarmType.DA && site.SiteStatus.AlarmDetails.DetectorAlarmsDetails != null)
                             {
-                                // For an already-open 1024 alarm a candidate is built solely to
+                                // For an already-open DA alarm a candidate is built solely to
                                 // compare its parameters against the stored ones; it is kept only
                                 // if they differ.
                                 Alarm updated = new Alarm
