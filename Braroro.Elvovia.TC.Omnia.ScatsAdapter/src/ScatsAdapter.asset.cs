@@ -361,7 +361,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
 		private void ProcessRegionDetails(byte[] message)
 		{
 			var requestResponse = new ScatsMessageLib.Parser.RegionDetailsResponse();
-			((ScatsMessageLib.Parser.ScatsResponse)requestResponse).MergeFrom(message, this.config.SCATSProtocol.Version);
+			requestResponse.MergeFrom(message, this.config.SCATSProtocol.Version);
 			// Only region numbers from 1 to 254 are accepted. For other values the query slot is
 			// not released, so the next SendQuery waits for its timeout.
 			if (requestResponse.RegionNumber > 0 && requestResponse.RegionNumber < 255)
@@ -460,7 +460,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
 		private void ProcessControllerDetails(byte[] message)
 		{
 			var requestResponse = new Omnia.ScatsMessageLib.Parser.ControllerDetailsResponse();
-			((ScatsMessageLib.Parser.ScatsResponse)requestResponse).MergeFrom(message, this.config.SCATSProtocol.Version);
+			requestResponse.MergeFrom(message, this.config.SCATSProtocol.Version);
 
 			if ((config.LogSite == -1) || (config.LogSite == requestResponse.SiteId))
 			{
@@ -499,7 +499,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
 		private void ProcessDatabaseQuery(byte[] message)
 		{
 			var requestResponse = new Omnia.ScatsMessageLib.Parser.DatabaseQueryResponse();
-			((ScatsMessageLib.Parser.ScatsResponse)requestResponse).MergeFrom(message, this.config.SCATSProtocol.Version);
+			requestResponse.MergeFrom(message, this.config.SCATSProtocol.Version);
 
 			Logger.Debug($"Database query response received: ResponseType={requestResponse.ResponseType}, " +
 				$"Session={requestResponse.Session}, Sequence={requestResponse.Sequence}");
@@ -683,7 +683,7 @@ if @@rowcount = 0
 		private void ProcessSiteGraphics(byte[] message)
 		{
 			var siteGraphicsResponse = new Omnia.ScatsMessageLib.Parser.SiteGraphicsResponse();
-			((ScatsMessageLib.Parser.ScatsResponse)siteGraphicsResponse).MergeFrom(message, this.config.SCATSProtocol.Version);
+			siteGraphicsResponse.MergeFrom(message, this.config.SCATSProtocol.Version);
 			// Only OK responses are stored and forwarded; anything else is dropped without
 			// logging.
 			if (siteGraphicsResponse.Status != ScatsMessageLib.DataModel.SiteGraphicsResponseStatus.OK)
