@@ -85,7 +85,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.AssetAgents
       Asset GetTrafficLightControllerAsset()
       {
         return statusMap.Asset
-         .Get(new AssetExternalKey(ScatsUtils.GetSiteExternalId((int)response.SiteId),
+         .Get(new AssetExternalKey(ScatsUtils.GetSiteExternalId(response.SiteId),
                 config.OmniaSystemUid, AssetType.TrafficLightController));
       }
 

@@ -34,7 +34,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.AssetAgents
       if (signalGroupRecord.SignalGroups.IsNullOrEmpty())
         return assets;
 
-      var externalId = ScatsUtils.GetSiteExternalId((int)response.SiteId);
+      var externalId = ScatsUtils.GetSiteExternalId(response.SiteId);
       // A missing controller is passed to NotNull with this message instead of producing an empty
       // list.
       var siteAsset = statusMap.Asset.Get(new AssetExternalKey(externalId,
@@ -52,7 +52,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.AssetAgents
     {
       // Only tram directions map to the Tram type, and every other direction is Primary.
       var externalId = ScatsUtils.GetSignalGroupExternalId(signalGroup.Type == SignalGroupDirectionType.Tram ? SignalGroupType.Tram : SignalGroupType.Primary,
-        (int)siteGraphicsResponse.SiteId, signalGroup.SignalGroupNumber);
+        siteGraphicsResponse.SiteId, signalGroup.SignalGroupNumber);
 
       if (sendAssets.ContainsKey(externalId) || statusMap.Asset.Get(new AssetExternalKey(externalId, config.OmniaSystemUid, AssetType.SignalGroup)) != null)
         return;
@@ -75,7 +75,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter.AssetAgents
 
       // Recorded so that later groups or calls with the same external id are skipped. The value is
       // the site number.
-      sendAssets.Add(externalId, (int)siteGraphicsResponse.SiteId);
+      sendAssets.Add(externalId, siteGraphicsResponse.SiteId);
     }
   }
 }
