@@ -180,7 +180,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
 		/// </summary>
 		private void LoadFromDB()
 		{
-			var task = System.Threading.Tasks.Task.Factory.StartNew(() =>
+			System.Threading.Tasks.Task.Factory.StartNew(() =>
 			{
 				while (true)
 				{
