@@ -101,9 +101,9 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsAdapter
                                 };
                                 FillDetectorAlarms(updated, site.SiteStatus.AlarmDetails);
 
-                                var ex = updated.Parameters;
-                                var actu = actual[alarmType].Parameters;
-                                bool same = ex.AreParametersEquals(actu);
+                                var updatedParameters = updated.Parameters;
+                                var actualParameters = actual[alarmType].Parameters;
+                                bool same = updatedParameters.AreParametersEquals(actualParameters);
                                 if (same) // If parameters have not changed
                                 {
                                     // Unchanged parameters keep the stored alarm instance,
