@@ -41,7 +41,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
                 flags = 128;
                 foreach (EventLogRequestFlag f in Flags)
                 {
-                    flags = (ushort)((ushort)flags | (ushort)f);
+                    flags = (ushort)(flags | (ushort)f);
                 }
             }
 

@@ -294,7 +294,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
             if (MarriageDivorce == null) return null;
             var strError = ScatsValidation.NotNullValidation(MarriageDivorce.MarriageDivorceSelection, "MarriageDivorceSelection");
             if ((strError != null) || (MarriageDivorce.PermanentMarriageDivorceLock)) return strError;
-            return ScatsValidation.RangeAndSpecificValueValidation((int)MarriageDivorce.MarriageDivorceLockDuration, 0, LocksAndTrimsRequest.MaxDuration, LocksAndTrimsRequest.PermanentDurationValue, "MarriageDivorceLockDuration");
+            return ScatsValidation.RangeAndSpecificValueValidation(MarriageDivorce.MarriageDivorceLockDuration, 0, LocksAndTrimsRequest.MaxDuration, LocksAndTrimsRequest.PermanentDurationValue, "MarriageDivorceLockDuration");
         }
 
         private string LinkPlanValidation()

@@ -63,7 +63,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
             foreach (var region in regions)
             {
                 // Regions start from 1, so bit 0 will correspond to region 1
-                regionBitmask |= (ulong)(1ul << (region - 1));
+                regionBitmask |= 1ul << (region - 1);
             }
         }
 

@@ -158,7 +158,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
                     // link plan stuff
                     var temp = msg[index++];
                     // The link plan uses only the low 3 bits, 0 to 7.
-                    ActiveLinkPlan = (int)(temp & 0x07);
+                    ActiveLinkPlan = temp & 0x07;
 
                     ActiveLinkPlanTrimFlag = (temp & 0x40) != 0;
                     ActiveLinkPlanLockFlag = (temp & 0x80) != 0;
