@@ -115,8 +115,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
               bool st_Active = false;
               if (pair.Item2 is bool)
               {
-                bool tempActive = (bool)pair.Item2;
-                st_Active = tempActive;
+                st_Active = (bool)pair.Item2;
               }
               else if (pair.Item2 is string && pair.Item2.ToString() == "OFF")
               {

@@ -47,19 +47,17 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
                     return messages;
                 }
 
-                byte[] newData = dataArray;
-
                 byte[] oldRemainder = remainder;
                 // Appends the new bytes to the tail left over from the previous call, so a message
                 // split across reads is put back together.
-                remainder = new byte[oldRemainder.Length + newData.Length];
+                remainder = new byte[oldRemainder.Length + dataArray.Length];
 				int myIndex = 0;
                 foreach(byte b in oldRemainder)
                 {
                     remainder[myIndex] = b;
 					myIndex++;
                 }
-                foreach(byte b in newData)
+                foreach(byte b in dataArray)
                 {
                     remainder[myIndex] = b;
 					myIndex++;
