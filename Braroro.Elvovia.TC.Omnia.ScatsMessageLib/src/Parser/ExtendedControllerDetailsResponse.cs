@@ -39,10 +39,10 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
 
             ControllerDetails = new ControllerDetails();
             byte moduleLength = response[offset++];
-            bool isOcet = (moduleLength >> 7) == 1;
+            bool isModuleString = (moduleLength >> 7) == 1;
             moduleLength &= 127;
 
-            if (!isOcet)
+            if (!isModuleString)
             {
                 if (responseType == 0)
                 {
@@ -58,7 +58,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
             }
             else if (responseType != 0)
             {
-                if (isOcet)
+                if (isModuleString)
                 {
                     ControllerDetails.sModuleOrRevision = Encoding.ASCII.GetString(response, offset, moduleLength);
                     offset += moduleLength;
@@ -66,9 +66,9 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
             }
 
             byte serialNumberLength = response[offset++];
-            bool issNOcet = (serialNumberLength >> 7) == 1;
+            bool isSerialNumberString = (serialNumberLength >> 7) == 1;
             serialNumberLength &= 127;
-            if (!issNOcet)
+            if (!isSerialNumberString)
             {
                 if (responseType == 0)
                 {
@@ -86,9 +86,9 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
             }
 
             byte softwareLength = response[offset++];
-            bool issiNOcet = (softwareLength >> 7) == 1;
+            bool isSoftwareVersionString = (softwareLength >> 7) == 1;
             softwareLength &= 127;
-            if (!issiNOcet)
+            if (!isSoftwareVersionString)
             {
                 if (responseType == 0)
                 {

@@ -60,8 +60,8 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
             {
               // Only the first space-separated token is parsed, so "120 Some text" yields 120; an
               // empty or non-numeric first token leaves the number unchanged.
-              var spring = stringValue.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-              if (spring.Length == 0 || !ushort.TryParse(spring[0], out ushort actionNumber))
+              var tokens = stringValue.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+              if (tokens.Length == 0 || !ushort.TryParse(tokens[0], out ushort actionNumber))
               {
                 continue;
               }
@@ -72,8 +72,8 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
             break;
           case IncidentPlanType.OFF_ACTION:
             {
-              var spring = stringValue.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-              if (spring.Length == 0 || !ushort.TryParse(spring[0], out ushort actionNumber))
+              var tokens = stringValue.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+              if (tokens.Length == 0 || !ushort.TryParse(tokens[0], out ushort actionNumber))
               {
                 continue;
               }
@@ -84,8 +84,8 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
             break;
           case IncidentPlanType.INCIDENT_PLAN_ID:
             {
-              var spring = stringValue.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-              if (spring.Length == 0 || !uint.TryParse(spring[0], out uint value))
+              var tokens = stringValue.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+              if (tokens.Length == 0 || !uint.TryParse(tokens[0], out uint value))
               {
                 continue;
               }
