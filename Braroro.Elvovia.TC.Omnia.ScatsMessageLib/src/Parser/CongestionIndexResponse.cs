@@ -18,9 +18,9 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
             int nextIndex = 4;
             ushort i = 0;
 
-            ushort uncongestedCount = ScatsUtils.ByteToUshort(response, nextIndex, out nextIndex);
+            ushort siteCount = ScatsUtils.ByteToUshort(response, nextIndex, out nextIndex);
             SitesCongestion = new List<SiteCongestion>();
-            for (; i < uncongestedCount; i++)
+            for (; i < siteCount; i++)
             {
                 var siteCongestion = new SiteCongestion()
                 {

@@ -136,10 +136,10 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
             var lsBytes = new List<byte> { (byte)SequenceNumber };
             // A site id of 0 means the request targets a region and subsystem instead of a single
             // site.
-            var byteUseRegionName = (SiteId != 0);
-            lsBytes.Add((byte)(byteUseRegionName ? 1 : 0));
+            var useSiteId = (SiteId != 0);
+            lsBytes.Add((byte)(useSiteId ? 1 : 0));
             lsBytes.Add((byte)UserId);
-            if (!byteUseRegionName)
+            if (!useSiteId)
             {
                 lsBytes.AddRange(ScatsUtils.StringToBytes(RegionName, 6));
                 lsBytes.Add((byte)SubsystemNumber);

@@ -139,10 +139,10 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
             {
                 LoadedRoutes = new List<LoadedRoute>();
                 // This count sets how many 2-byte route words follow the 4 skipped bytes.
-                var longestLength = ScatsUtils.ByteToUshort(response, messageIndex, out messageIndex);
+                var routeCount = ScatsUtils.ByteToUshort(response, messageIndex, out messageIndex);
                 // move the index 4 bytes forward
                 messageIndex += 4;
-                for (ushort i = 0; i < longestLength; i++)
+                for (ushort i = 0; i < routeCount; i++)
                 {
                     UInt16 routeNumber = ScatsUtils.WordBytesToUshort(response, messageIndex, out messageIndex);
                     LoadedRoutes.Add(new LoadedRoute

@@ -55,7 +55,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
             // '%' (37).
             int resIndex = iRecordBody;
             DetectorFeedersList = new List<DetectorFeeders>();
-            DetectorFeeders detectorFeedersList = new DetectorFeeders();
+            DetectorFeeders currentFeeder = new DetectorFeeders();
 
             while (resIndex < response.Length)
             {
@@ -66,7 +66,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
                 if (response[resIndex] == 64) // starting point
                 {
                     // Subtracting 63 from marker 64 gives feeder number 1.
-                    detectorFeedersList.DetectorFeederNumber = (int)ScatsUtils.ByteToUshort(response, resIndex, out resIndex) - 63;
+                    currentFeeder.DetectorFeederNumber = (int)ScatsUtils.ByteToUshort(response, resIndex, out resIndex) - 63;
                     ControllerPosition = (int)ScatsUtils.BytesToLong(response, resIndex, 3, out resIndex); // 3 byte
                     // Skips the 5 bytes of the last line's coordinates, which are not shown.
                     resIndex += 5; // skip coordinates of the last line, because it should not print
@@ -74,9 +74,9 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
                 else if (response[resIndex] >= 65 && response[resIndex] <= 71) // new feeder number
                 {
                     // start data for new feeder detector      
-                    DetectorFeedersList.Add(detectorFeedersList);
-                    detectorFeedersList = new DetectorFeeders();
-                    detectorFeedersList.DetectorFeederNumber = (int)ScatsUtils.ByteToUshort(response, resIndex, out resIndex) - 63;
+                    DetectorFeedersList.Add(currentFeeder);
+                    currentFeeder = new DetectorFeeders();
+                    currentFeeder.DetectorFeederNumber = (int)ScatsUtils.ByteToUshort(response, resIndex, out resIndex) - 63;
                 }
                 else // real point
                 {
@@ -92,16 +92,16 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
                         points.Points.Add((int)ScatsUtils.BytesToLong(response, resIndex, 3, out resIndex)); // 3 byte
                         if (resIndex < response.Length && response[resIndex] == 37)// line end found
                         {
-                            detectorFeedersList.Feeders.Add(points);
+                            currentFeeder.Feeders.Add(points);
                             resIndex++;
                             break;
                         }
                     }
                 }
             }
-            Logger.Debug("Site graphics detector feeder " + detectorFeedersList.DetectorFeederNumber + " points " + detectorFeedersList.Feeders.Count);
+            Logger.Debug("Site graphics detector feeder " + currentFeeder.DetectorFeederNumber + " points " + currentFeeder.Feeders.Count);
             // Adds the feeder still in progress, so the list is never empty after parsing.
-            DetectorFeedersList.Add(detectorFeedersList); // add last detector
+            DetectorFeedersList.Add(currentFeeder); // add last detector
 
             iResToIncrement = resIndex;
         }
