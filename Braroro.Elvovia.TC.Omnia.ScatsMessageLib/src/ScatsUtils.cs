@@ -750,22 +750,22 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib
 
         public static string SequenceNumberValidation(ushort sequenceNumber)
         {
-            return RangeValuesValidation(sequenceNumber, 0, 255, "sequence Number");
+            return RangeValuesValidation(sequenceNumber, 0, ScatsConstants.MaxSequenceNumber, "sequence Number");
         }
 
         public static string UserIdValidation(ushort userId)
         {
-            return RangeValuesValidation(userId, 1, 200, "user Id");
+            return RangeValuesValidation(userId, 1, ScatsConstants.MaxUserId, "user Id");
         }
 
         public static string WorkstationIdValidation(ushort workstationId)
         {
-            return RangeValuesValidation(workstationId, 0, 100, "workstation id");
+            return RangeValuesValidation(workstationId, 0, ScatsConstants.MaxWorkstationId, "workstation id");
         }
 
         public static string SiteIdValidation(int siteId, bool checkNotZeroValue)
         {
-            return RangeValuesValidation(siteId, checkNotZeroValue ? 1 : 0, 64999, "site id");
+            return RangeValuesValidation(siteId, checkNotZeroValue ? 1 : 0, ScatsConstants.MaxSiteId, "site id");
         }
 
         public static string RegionNameValidation(string regionName, bool checkNotNullOrEmpty)
@@ -780,14 +780,14 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib
             }
             // The byte-count check matters because the field is sent as 6 ASCII bytes. A null name
             // with checkNotNullOrEmpty false makes GetBytes throw.
-            return Encoding.ASCII.GetBytes(regionName).Length <= 6 ?
-                MaxLengthValidation(regionName, 6, "region name")
+            return Encoding.ASCII.GetBytes(regionName).Length <= ScatsConstants.MaxRegionNameLength ?
+                MaxLengthValidation(regionName, ScatsConstants.MaxRegionNameLength, "region name")
                 : "region name is too long (max 6 ascii characters)";
         }
 
         public static string SubsystemNumberValidation(ushort subsystemNumber, bool checkNotZeroValue)
         {
-            return RangeValuesValidation(subsystemNumber, checkNotZeroValue ? 1 : 0, 250, "subsystem number");
+            return RangeValuesValidation(subsystemNumber, checkNotZeroValue ? 1 : 0, ScatsConstants.MaxSubsystemNumber, "subsystem number");
         }
     }
 }

@@ -66,7 +66,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
             return (ScatsValidation.SequenceNumberValidation(SequenceNumber) ??
                 ScatsValidation.UserIdValidation(UserId) ??
                 ScatsValidation.WorkstationIdValidation(WorkstationId) ??
-                ScatsValidation.RangeValuesValidation(RouteNumber, 1, 32699, "route number") ??
+                ScatsValidation.RangeValuesValidation(RouteNumber, 1, ScatsConstants.MaxRouteNumber, "route number") ??
                 ScatsValidation.SiteIdValidation(SiteId, false));
         }
     }
