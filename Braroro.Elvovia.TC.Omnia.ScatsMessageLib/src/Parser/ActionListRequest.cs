@@ -25,7 +25,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
             List<byte> result = new List<byte> { (byte)RequestType };
             if (RequestType == ActionListRequestType.Region)
             {
-                result.AddRange(ScatsUtils.StringToBytes(RegionName, 6));
+                result.AddRange(ScatsUtils.StringToBytes(RegionName, ScatsConstants.MaxRegionNameLength));
             }
             else if (RequestType == ActionListRequestType.Site)
             {

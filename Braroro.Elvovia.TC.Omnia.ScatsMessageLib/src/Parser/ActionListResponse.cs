@@ -28,7 +28,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
             Status = (ActionListResponseStatus)ScatsUtils.BitsToUshort(data, 4, 3);
             if (RequestType == ActionListRequestType.Region)
             {
-                RegionName = ScatsUtils.BytesToStringWithTrailingZero(response, position, 6, out position);
+                RegionName = ScatsUtils.BytesToStringWithTrailingZero(response, position, ScatsConstants.MaxRegionNameLength, out position);
             }
             else if (RequestType == ActionListRequestType.Site)
             {

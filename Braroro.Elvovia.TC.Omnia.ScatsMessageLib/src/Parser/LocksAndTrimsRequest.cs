@@ -141,7 +141,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
             lsBytes.Add((byte)UserId);
             if (!useSiteId)
             {
-                lsBytes.AddRange(ScatsUtils.StringToBytes(RegionName, 6));
+                lsBytes.AddRange(ScatsUtils.StringToBytes(RegionName, ScatsConstants.MaxRegionNameLength));
                 lsBytes.Add((byte)SubsystemNumber);
             }
             else

@@ -34,7 +34,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
             // For 255 the reply stops here, leaving every later property null or 0.
             if (RegionNumber == 255) return;//Bail-out
             ScatsVersion = ScatsUtils.WordBytesToVersionString(response, i, out i);
-            RegionName = ScatsUtils.BytesToStringWithTrailingZero(response, i, 6, out i);
+            RegionName = ScatsUtils.BytesToStringWithTrailingZero(response, i, ScatsConstants.MaxRegionNameLength, out i);
             ushort licenceoptions = ScatsUtils.WordBytesToUshort(response, i, out i);
             LicenceOptions = new Dictionary<LicenceOption, bool>();
             // Every enum value is tested as a bit mask against the word, so each option gets an

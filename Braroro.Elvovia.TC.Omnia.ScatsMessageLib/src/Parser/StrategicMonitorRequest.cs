@@ -35,7 +35,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
             bits |= (int)SendingDataMode;
 
             message.Add((byte)bits);
-            message.AddRange(ScatsUtils.StringToBytes(RegionName,6));
+            message.AddRange(ScatsUtils.StringToBytes(RegionName, ScatsConstants.MaxRegionNameLength));
             message.AddRange(ScatsUtils.ListUshortToBytes(Subsystems));
 
             return message.ToArray();

@@ -28,7 +28,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
             {
                 // After the fixed 6-byte region name, the rest of the declared data length is the
                 // monitor payload.
-                RegionName = ScatsUtils.BytesToStringWithTrailingZero(response, currentIndex, 6, out currentIndex);
+                RegionName = ScatsUtils.BytesToStringWithTrailingZero(response, currentIndex, ScatsConstants.MaxRegionNameLength, out currentIndex);
 
                 // Total Length - None Data Length(4 bytes)
                 // Header Hex Message Length Data Length Checksum Total Length
