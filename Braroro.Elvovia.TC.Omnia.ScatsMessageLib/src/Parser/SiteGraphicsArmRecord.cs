@@ -60,11 +60,11 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
                 var armDetails = new ArmDetails();
 
                 //Arm number
-                armDetails.ArmNumber = ScatsUtils.ByteToUshort(response, resIndex, out resIndex)- 63; // offset of 63, 1 byte
+                armDetails.ArmNumber = ScatsUtils.ByteToUshort(response, resIndex, out resIndex)- RecordNumberOffset; // offset of 63, 1 byte
 
                 //Name index of the street on this arm
                 armDetails.StreetNameIndex =
-                    ScatsUtils.ByteToUshort(response, resIndex, out resIndex) - 32 - 63; // offset of 63, 1 byte
+                    ScatsUtils.ByteToUshort(response, resIndex, out resIndex) - 32 - RecordNumberOffset; // offset of 63, 1 byte
 
                 //Angle of the arm [deg]
                 armDetails.AngleOfArm = ScatsUtils.WordBytesToInt(response, resIndex, out resIndex); // 2 bytes

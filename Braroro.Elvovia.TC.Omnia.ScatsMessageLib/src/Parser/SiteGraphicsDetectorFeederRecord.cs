@@ -66,7 +66,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
                 if (response[resIndex] == 64) // starting point
                 {
                     // Subtracting 63 from marker 64 gives feeder number 1.
-                    currentFeeder.DetectorFeederNumber = (int)ScatsUtils.ByteToUshort(response, resIndex, out resIndex) - 63;
+                    currentFeeder.DetectorFeederNumber = (int)ScatsUtils.ByteToUshort(response, resIndex, out resIndex) - RecordNumberOffset;
                     ControllerPosition = (int)ScatsUtils.BytesToLong(response, resIndex, 3, out resIndex); // 3 byte
                     // Skips the 5 bytes of the last line's coordinates, which are not shown.
                     resIndex += 5; // skip coordinates of the last line, because it should not print
@@ -76,7 +76,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
                     // start data for new feeder detector      
                     DetectorFeedersList.Add(currentFeeder);
                     currentFeeder = new DetectorFeeders();
-                    currentFeeder.DetectorFeederNumber = (int)ScatsUtils.ByteToUshort(response, resIndex, out resIndex) - 63;
+                    currentFeeder.DetectorFeederNumber = (int)ScatsUtils.ByteToUshort(response, resIndex, out resIndex) - RecordNumberOffset;
                 }
                 else // real point
                 {

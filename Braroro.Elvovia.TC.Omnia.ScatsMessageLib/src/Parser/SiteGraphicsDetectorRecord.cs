@@ -60,13 +60,13 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
 
                 // Detector number
                 detectorDetails.DetectorNumber =
-                    (int)ScatsUtils.ByteToUshort(response, resIndex, out resIndex) - 63; // offset of 63, 1 byte
+                    (int)ScatsUtils.ByteToUshort(response, resIndex, out resIndex) - RecordNumberOffset; // offset of 63, 1 byte
                 // Arm number
-                detectorDetails.ArmNumber = (int)ScatsUtils.ByteToUshort(response, resIndex, out resIndex) - 63; // offset of 63, 1 byte
+                detectorDetails.ArmNumber = (int)ScatsUtils.ByteToUshort(response, resIndex, out resIndex) - RecordNumberOffset; // offset of 63, 1 byte
                 // Lane number
-                detectorDetails.LaneNumber = (int)ScatsUtils.ByteToUshort(response, resIndex, out resIndex) - 32 - 63; // offset of 63, 1 byte
+                detectorDetails.LaneNumber = (int)ScatsUtils.ByteToUshort(response, resIndex, out resIndex) - 32 - RecordNumberOffset; // offset of 63, 1 byte
                 // Position in Lane in meters from the stop line
-                detectorDetails.DetectorPosition = (int)ScatsUtils.ByteToUshort(response, resIndex, out resIndex) - 63 - 4 & 31; // offset of 63, 1 byte
+                detectorDetails.DetectorPosition = (int)ScatsUtils.ByteToUshort(response, resIndex, out resIndex) - RecordNumberOffset - 4 & 31; // offset of 63, 1 byte
                 Detectors.Add(detectorDetails);
                 Logger.Debug($"Site graphics detector {detectorDetails.DetectorNumber,2} arm {detectorDetails.ArmNumber} lane {detectorDetails.LaneNumber} position {detectorDetails.DetectorPosition}");
             }

@@ -73,7 +73,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
                 while (response[resIndex] != 37)
                 {
                     // Each signal group byte carries offsets of 32 and 63.
-                    Int32 signalGroup = (Int32)ScatsUtils.ByteToUshort(response, resIndex, out resIndex) - 32 - 63; // offset of 63, 1 byte 
+                    Int32 signalGroup = (Int32)ScatsUtils.ByteToUshort(response, resIndex, out resIndex) - 32 - RecordNumberOffset; // offset of 63, 1 byte 
                     printSg += (signalGroup + ", ");
                     phaseDetail.SignalGroupsAccociated.Add(signalGroup);
                 }

@@ -41,7 +41,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
                 {
                     // Line numbers are sent offset by 63, so 0x40 gives line 1. The controller
                     // position follows as three bytes, then five bytes are skipped.
-                    current.RailwayLineNumber = ScatsUtils.ByteToUshort(response, i, out i) - 63;
+                    current.RailwayLineNumber = ScatsUtils.ByteToUshort(response, i, out i) - RecordNumberOffset;
 
                     ControllerPosition = (int)(ScatsUtils.BytesToLong(response, i, 3, out i));
 
@@ -52,7 +52,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
                     // A new line marker closes the current line first, so the list keeps every
                     // line in the order it was read.
                     RailwayLineList.Add(current);
-                    current = new RailwayLineRecord() { RailwayLineNumber = ScatsUtils.ByteToUshort(response, i, out i) - 63 };
+                    current = new RailwayLineRecord() { RailwayLineNumber = ScatsUtils.ByteToUshort(response, i, out i) - RecordNumberOffset };
                 }
                 else
                 {

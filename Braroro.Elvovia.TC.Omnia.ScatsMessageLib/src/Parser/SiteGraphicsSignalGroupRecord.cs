@@ -33,7 +33,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
                 }
 
                 SignalGroupDetails current = new SignalGroupDetails();
-                current.SignalGroupNumber = ScatsUtils.ByteToUshort(response, i, out i) - 63;
+                current.SignalGroupNumber = ScatsUtils.ByteToUshort(response, i, out i) - RecordNumberOffset;
 
                 int word = ScatsUtils.SixelDecodeWord(response, ref i);
 

@@ -34,7 +34,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
 
                 this.StreetList.Add(new StreetDetails()
                 {
-                    IndexNumber = ScatsUtils.ByteToUshort(response, i, out i) - 0x20 - 0x3f,
+                    IndexNumber = ScatsUtils.ByteToUshort(response, i, out i) - 0x20 - RecordNumberOffset,
                     StreetName = ScatsUtils.BytesToStringWithCharEnding(response, i, SiteGraphicsRecord.StringDelimiterChar, out i)
                 });
             }
