@@ -36,11 +36,11 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
                     ushort count = ScatsUtils.WordBytesToUshort(response, nextIndex, out nextIndex);
                     // 0xFFFE means no data and 0xFFFF or 0x07FF an alarm. Count keeps the raw word
                     // in every case, so check ResponseType before using it as a count.
-                    if (count == 0xFFFE)
+                    if (count == Detector.NoDataReceivedFromDetector)
                     {
                         detector.ResponseType = DetectorResponseType.NoDataReceivedFromController;
                     }
-                    else if (count == 0xFFFF || count == 0x07FF)
+                    else if (count == Detector.DetectorAlarm || count == 0x07FF)
                     {
                         detector.ResponseType = DetectorResponseType.DetectorAlarm;
                     }

@@ -25,7 +25,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
             foreach (SiteGreenWindowRequest site in SiteList)
             {
                 ml.AddRange(ScatsUtils.UshortToWordBytes(site.SiteId));
-                ushort startTime = site.ImmediateIntroduction ? (ushort)65535 : site.StartTime;
+                ushort startTime = site.ImmediateIntroduction ? ImmediateIntroductionStartTime : site.StartTime;
                 ml.AddRange(ScatsUtils.UshortToWordBytes(startTime));
                 ml.AddRange(ScatsUtils.UshortToWordBytes(site.Duration));
                 ushort phases = 0;

@@ -307,7 +307,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
                 {
                     // Link plan numbers are limited to 1-4 only for SetLinkPlan.
                     strError = (ScatsValidation.NotNullValidation(LinkPlan.LinkPlanNumber, "LinkPlanNumber") ??
-                        ScatsValidation.RangeValuesValidation((int)LinkPlan.LinkPlanNumber, 1, 4, "LinkPlanNumber"));
+                        ScatsValidation.RangeValuesValidation((int)LinkPlan.LinkPlanNumber, LinkPlan.MinLinkPlanNumber, LinkPlan.MaxLinkPlanNumber, "LinkPlanNumber"));
                 }
                 if ((strError == null) && (!LinkPlan.PermanentLinkPlanLock))
                 {
@@ -328,7 +328,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
                 {
                     // Subsystem plan numbers are limited to 1-16 only for SetSubsystemPlan.
                     strError = (ScatsValidation.NotNullValidation(SubsystemPlan.SubsystemPlanNumber, "SubsystemPlanNumber") ??
-                        ScatsValidation.RangeValuesValidation((int)SubsystemPlan.SubsystemPlanNumber, 1, 16, "SubsystemPlanNumber"));
+                        ScatsValidation.RangeValuesValidation((int)SubsystemPlan.SubsystemPlanNumber, SubsystemPlan.MinSubsystemPlanNumber, SubsystemPlan.MaxSubsystemPlanNumber, "SubsystemPlanNumber"));
                 }
                 if ((strError == null) && (!SubsystemPlan.PermanentSubsystemPlanLock))
                 {
@@ -343,7 +343,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
         {
             if (CycleLength == null) return null;
             // Plan numbers 1-36 or a cycle of 0-240 seconds, depending on which one is set.
-            var strError = CycleLength.CycleLengthPlan != 0 ? ScatsValidation.RangeValuesValidation(CycleLength.CycleLengthPlan, 1, 36, "CycleLengthPlan") : ScatsValidation.RangeValuesValidation(CycleLength.CycleLengthInSeconds, 0, 240, "CycleLengthInSeconds");
+            var strError = CycleLength.CycleLengthPlan != 0 ? ScatsValidation.RangeValuesValidation(CycleLength.CycleLengthPlan, CycleLength.MinCyclePlanNumber, CycleLength.MaxCyclePlanNumber, "CycleLengthPlan") : ScatsValidation.RangeValuesValidation(CycleLength.CycleLengthInSeconds, 0, CycleLength.MaxCycleLength, "CycleLengthInSeconds");
             if (strError != null) return strError;
             return CycleLength.PermanentCycleLengthLock ? null : ScatsValidation.RangeAndSpecificValueValidation(CycleLength.CycleLengthLockDuration, 0, LocksAndTrimsRequest.MaxDuration, LocksAndTrimsRequest.PermanentDurationValue, "CycleLengthLockDuration");
         }

@@ -107,7 +107,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
             SequenceNumber = ScatsUtils.ByteToUshort(response, messageIndex, out messageIndex);
             WorkstationId = ScatsUtils.ByteToUshort(response, messageIndex, out messageIndex);
             // A workstation ID of 255 marks the response as broadcast to all workstations.
-            if (WorkstationId == 255)
+            if (WorkstationId == RoutePreEmptionRequest.BroadcastToAllWorkstationsCode)
             {
                 BroadcastToAllWorkstations = true;
             }

@@ -156,7 +156,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
                 ushort dataWord = ScatsUtils.WordBytesToUshort(response, iRes, out iRes);
 
                 // iterate from bit 1 to 16
-                for (int i = 0; i < 16; i++)
+                for (int i = 0; i < SiteFlagsContent.MaxExtraSpecialFacilityFlags; i++)
                 {
                     // Flag keys are numbered from 1, so bit 0 becomes key 1.
                     siteData.FlagsContent.ExtraSpecialFacilityFlags.Add(i + 1, ScatsUtils.BitToBool(dataWord, i));
@@ -168,7 +168,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
                 ushort dataWord = ScatsUtils.WordBytesToUshort(response, iRes, out iRes);
 
                 // iterate from bit 1 to 16
-                for (int i = 0; i < 16; i++)
+                for (int i = 0; i < SiteFlagsContent.MaxMiscellaneousStatusFlags; i++)
                 {
                     siteData.FlagsContent.MiscellaneousStatusFlags.Add(i + 1, ScatsUtils.BitToBool(dataWord, i));
                 }
@@ -179,7 +179,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
                 ushort dataWord = ScatsUtils.WordBytesToUshort(response, iRes, out iRes);
 
                 // iterate from bit 1 to 16
-                for (int i = 0; i < 16; i++)
+                for (int i = 0; i < SiteFlagsContent.MaxRemoteSpecialFacilityFlags; i++)
                 {
                     siteData.FlagsContent.RemoteSpecialFacilityFlags.Add(i + 1, ScatsUtils.BitToBool(dataWord, i));
                 }
@@ -292,7 +292,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
                     // The index i carries on between the two loops.
                     int i = 0;
                     // iterate all detectors (24) that have vehicle detector icon form bit 0 - 24
-                    for (; i < 24; i++)
+                    for (; i < DetectorAlarms.MaxAlarmFlagForVehicleDetector; i++)
                     {
                         int bitMask = 1 << i;
 
@@ -305,7 +305,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
                     }
 
                     // iterate all detectors (8) that have push button - 24 - 32
-                    for (int line = 0; line < 8; line++)
+                    for (int line = 0; line < DetectorAlarms.MaxAlarmFlagForPushButtons; line++)
                     {
                         int bitMask = 1 << i;
 
