@@ -59,11 +59,11 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib
         /// </summary>
         public static MessageType? GetMessageType(byte[] message, int offset = 0)
         {
-            if (!Enum.IsDefined(typeof(MessageType), (int)message[offset + 2]))
+            if (!Enum.IsDefined(typeof(MessageType), (int)message[offset + CommandOffset]))
             {
                 return null;
             }
-            return (MessageType)message[offset + 2];
+            return (MessageType)message[offset + CommandOffset];
         }
 
         /// <summary>

@@ -49,7 +49,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
             if (AlarmRequest != null)
             {
                 flags |= 128; // Always the first flag if using alarms
-                flags |= 16; // Always the second flag when using alarms
+                flags |= (ushort)EventLogRequestFlag.AlarmTypeFlag; // Always the second flag when using alarms
             }
 
             ml.Add((byte)flags);

@@ -29,11 +29,11 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
             var userLogOnStatus = ScatsUtils.ByteToUshort(response, idx, out idx);
             // 0xFF means an invalid user id and 0xFE means the connection message limit was
             // exceeded. Any other value is a valid log-on.
-            if (userLogOnStatus == 0xFF)
+            if (userLogOnStatus == (ushort)UserLogOnResponseStatus.InvalidUserID)
             {
                 this.Status = UserLogOnResponseStatus.InvalidUserID;
             }
-            else if (userLogOnStatus == 0xFE)
+            else if (userLogOnStatus == (ushort)UserLogOnResponseStatus.MaxMsgsPerConnectionExceeded)
             {
                 this.Status = UserLogOnResponseStatus.MaxMsgsPerConnectionExceeded;
             }
