@@ -41,7 +41,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
                 flags = 128;
                 foreach (EventLogRequestFlag f in Flags)
                 {
-                    flags = (ushort)((ushort)flags | (ushort)f);
+                    flags = (ushort)(flags | (ushort)f);
                 }
             }
 
@@ -49,7 +49,7 @@ namespace Braroro.Elvovia.TC.Omnia.ScatsMessageLib.Parser
             if (AlarmRequest != null)
             {
                 flags |= 128; // Always the first flag if using alarms
-                flags |= 16; // Always the second flag when using alarms
+                flags |= (ushort)EventLogRequestFlag.AlarmTypeFlag; // Always the second flag when using alarms
             }
 
             ml.Add((byte)flags);
