@@ -416,7 +416,7 @@ namespace IPCLib
             }
             catch (Exception ex)
             {
-                ipc.SPXTCP_ErrorCode = 1202;
+                ipc.SPXTCP_ErrorCode = (int)CErrorsTcp.etcpSendError;
                 ipc.Trace("SendMessage error: " + ex.ToString(), this);
                 Status = CConnessione.CON_Error;
             }
@@ -644,7 +644,7 @@ namespace IPCLib
                         if (!bRC)
                         {
                             ipc.Trace("CheckListen init Error", this);
-                            ipc.SPXTCP_ErrorCode = 1002;
+                            ipc.SPXTCP_ErrorCode = (int)CErrorsTcp.etcpSocket;
                             return;
                         }
 
@@ -791,7 +791,7 @@ namespace IPCLib
                             cs.m_Socket.Close();
                             ipc.ReleasePort(cs.m_iMiaPorta);
                             ipc.Trace("CheckClient init error", this);
-                            ipc.SPXTCP_ErrorCode = 1002;
+                            ipc.SPXTCP_ErrorCode = (int)CErrorsTcp.etcpSocket;
                             return;
                         }
 
@@ -1134,7 +1134,7 @@ namespace IPCLib
             }
             catch (Exception ex)
             {
-                m_Conn.ipc.SPXTCP_ErrorCode = 1140;
+                m_Conn.ipc.SPXTCP_ErrorCode = (int)CErrorsTcp.etcpConnError;
                 m_Conn.ipc.Trace("CClientSocket::Connect: " + ex.ToString(), m_Conn);
                 ToReturn = false;
             }
@@ -1160,7 +1160,7 @@ namespace IPCLib
             }
             catch (Exception ex)
             {
-                m_Conn.ipc.SPXTCP_ErrorCode = 1010;
+                m_Conn.ipc.SPXTCP_ErrorCode = (int)CErrorsTcp.etcpConnect;
                 m_Conn.ipc.Trace("CClientSocket::OnConnect failed: " + ex.ToString(), m_Conn);
                 m_Conn.Status = CConnessione.CON_Error;
             }

@@ -1,7 +1,6 @@
 namespace IPCLib
 {
-    // codici di errore di Init_SPX e delle connessioni (GetError_SPX ne da' il testo);
-    // i valori seguono i codici scritti come numeri nel resto della libreria
+    // codici di errore di Init_SPX e delle connessioni (GetError_SPX ne da' il testo)
     public enum CErrorsTcp
     {
         etcpNotInstalled = 1001,

@@ -440,7 +440,7 @@ namespace IPCLib
                     // branch below never runs. A missing own entry stops the loop with error 1014.
                     if (parts.Length < 2 && vProc == My_Processo)
                     {
-                        SPXTCP_ErrorCode = 1014;
+                        SPXTCP_ErrorCode = (int)CErrorsTcp.etcpAddrProcesso;
                         break;
                     }
                     if (parts.Length < 1)
@@ -534,7 +534,7 @@ namespace IPCLib
                         vProc.conn.m_iMail = Postino.Get_MAIL(mailName);
                         if (vProc.conn.m_iMail < 0)
                         {
-                            vRet = 1007;
+                            vRet = (int)CErrorsTcp.etcpMailBox;
                         }
                     }
                     Trace("add process " + vProc.conn.m_ipAddress.ToString() + ":" + vProc.conn.m_iPorta, vProc.conn);
@@ -652,7 +652,7 @@ namespace IPCLib
 				if (SPXTCP_ErrorCode == 0)
 				{
 					//ip a zero o errato o  non c'è neanche !
-					SPXTCP_ErrorCode=1015;
+					SPXTCP_ErrorCode=(int)CErrorsTcp.etcpMyIpError;
 				}	
 			}
 			if (SPXTCP_ErrorCode != 0)

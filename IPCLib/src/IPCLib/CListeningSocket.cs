@@ -49,7 +49,7 @@ namespace IPCLib
 			{
 				// Any bind or listen failure leaves the connection in status 'z' with error code
 				// 1005.
-				m_Conn.ipc.SPXTCP_ErrorCode = 1005;
+				m_Conn.ipc.SPXTCP_ErrorCode = (int)CErrorsTcp.etcpListen;
 				m_Conn.ipc.Trace("CListeningSocket Init error: " + Error.Message, m_Conn);
 				m_Conn.Status = 'z';
 

@@ -33,7 +33,7 @@ namespace IPCLib
             }
             catch (Exception ex)
             {
-                m_Conn.ipc.SPXTCP_ErrorCode = 1202;
+                m_Conn.ipc.SPXTCP_ErrorCode = (int)CErrorsTcp.etcpSendError;
                 m_Conn.ipc.Trace("EndSend error: " + ex.ToString(), m_Conn);
                 m_Conn.Status = CConnessione.CON_Error;
             }
