@@ -894,7 +894,7 @@ namespace IPCLib
                 for (int vC = 0; vC < ListaConnessioni.Count; vC++)
                 {
                     CConnessione vConn = (CConnessione)ListaConnessioni[vC];
-                    vConn.Status = 'G';
+                    vConn.Status = CConnessione.CON_ToClose;
                     vConn.ChiudiSocket();
                 }
                 FreeListe();
@@ -1050,7 +1050,7 @@ namespace IPCLib
 					Trace("Unknown destination process "+strAppo);
 					continue;
 				}
-				else if ( vC.Status != 'C' && vC.Status != 'w')
+				else if ( vC.Status != CConnessione.CON_OK && vC.Status != CConnessione.CON_Sending)
 				{
 					Trace("End Point not connected", vC);
 					continue;
@@ -1204,11 +1204,11 @@ namespace IPCLib
                 {
                     CConnessione vC = (CConnessione)ListaConnessioni[iC];
                     char status = vC.Status;
-                    if (status == 'C')
+                    if (status == CConnessione.CON_OK)
                     {
                         if (this.SendData(vMsg, len, vC.m_strAlias, strMail) >= 0) iRet++;
                     }
-                    else if (status == 'w')
+                    else if (status == CConnessione.CON_Sending)
                     {
                         if (this.SendData(vMsg, len, vC.m_strAlias, strMail) >= 0) iRet++;
                     }
@@ -1275,7 +1275,7 @@ namespace IPCLib
                 if (vConn.m_strAlias == strAlias)
                 {
                     char status = vConn.Status;
-                    if (status == 'C' || status == 'w')
+                    if (status == CConnessione.CON_OK || status == CConnessione.CON_Sending)
                     {
                         iRet = 1;
                         break;
@@ -1323,7 +1323,7 @@ namespace IPCLib
             {
                 state.name = ListaConnessioni[iConn].m_strAlias;
                 char status = ListaConnessioni[iConn].Status;
-                if (status == 'C' || status == 'w')
+                if (status == CConnessione.CON_OK || status == CConnessione.CON_Sending)
                 {
                     state.state = 1;
                 }
@@ -1346,7 +1346,7 @@ namespace IPCLib
 				CConnessione vConn = (CConnessione)ListaConnessioni[vC];
 				if( vConn.m_strAlias == strAlias)
 				{
-					vConn.Status = 'z' ;
+					vConn.Status = CConnessione.CON_Error ;
                     iRet = 0;
 				}
 			}

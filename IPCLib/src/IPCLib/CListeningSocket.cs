@@ -51,7 +51,7 @@ namespace IPCLib
 				// 1005.
 				m_Conn.ipc.SPXTCP_ErrorCode = (int)CErrorsTcp.etcpListen;
 				m_Conn.ipc.Trace("CListeningSocket Init error: " + Error.Message, m_Conn);
-				m_Conn.Status = 'z';
+				m_Conn.Status = CConnessione.CON_Error;
 
 				bRet = false;
 			}
@@ -63,9 +63,9 @@ namespace IPCLib
 		/// </summary>
 		public void Check()
 		{
-			if(m_Conn.Status == 'B')
+			if(m_Conn.Status == CConnessione.CON_Created)
 			{
-				m_Conn.Status = 'L';
+				m_Conn.Status = CConnessione.CON_Listening;
 			}
 		}
 
@@ -90,7 +90,7 @@ namespace IPCLib
 			catch(Exception Error)
 			{
 				m_Conn.ipc.Trace("Listening socket error: " + Error.ToString(), m_Conn);
-				m_Conn.Status = 'z';
+				m_Conn.Status = CConnessione.CON_Error;
 				return;
 			}
 
@@ -110,12 +110,12 @@ namespace IPCLib
 				bool bRet = ((CServerSocket)ConnRemota.pSocket).Init();
 				if(bRet)
 				{
-					ConnRemota.Status = 'z';
+					ConnRemota.Status = CConnessione.CON_Error;
 				}
 				else
 				{
 					ConnRemota.ContaUP++;
-					ConnRemota.Status = 'C';
+					ConnRemota.Status = CConnessione.CON_OK;
 				}
 			}
 			else
