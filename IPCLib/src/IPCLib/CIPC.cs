@@ -207,20 +207,20 @@ namespace IPCLib
                     // accepted above. UDP starts in mode 5, TCP in mode 0. Options free, server,
                     // client and temp set the mode to 0, 1, 2 and 3.
                     int iProto = 3;
-                    int iCliServ = 0;
+                    int iCliServ = CConnessione.GER_FREE;
                     bool bCheckPortaPeer = true;
                     if (proto == "TCP")
                     {
-                        iProto = 0;
+                        iProto = CConnessione.PROTO_TCP;
                     }
                     else if (proto == "UDP")
                     {
-                        iProto = 1;
+                        iProto = CConnessione.PROTO_UDP;
                         iCliServ = 5;
                     }
                     else if (proto == "TCP5T")
                     {
-                        iProto = 0;
+                        iProto = CConnessione.PROTO_TCP;
                         bCheckPortaPeer = false;
                     }
 
@@ -233,19 +233,19 @@ namespace IPCLib
                         String sPart = parts[iPart].TrimStart().ToLower();
                         if (sPart == "free" )
                         {
-                            vT.m_iCliServ = 0;
+                            vT.m_iCliServ = CConnessione.GER_FREE;
                         }
                         if (sPart == "client") 
                         {
-                            vT.m_iCliServ = 2; 
+                            vT.m_iCliServ = CConnessione.GER_CLIENT; 
                         }
                         if (sPart == "server") 
                         {
-                            vT.m_iCliServ = 1; 
+                            vT.m_iCliServ = CConnessione.GER_SERVER; 
                         }
                         if (sPart == "temp")
                         {
-                            vT.m_iCliServ = 3;
+                            vT.m_iCliServ = CConnessione.GER_TEMP;
                         }
                         if (sPart == "naked") 
                         {
@@ -333,7 +333,7 @@ namespace IPCLib
                         // and its mode matches, or the new mode is 0 (free). Otherwise it stays
                         // marked changed and is rebuilt.
                         if (vT1.m_iProto == vT.m_iProto && vT1.m_bNaked == vT.m_bNaked
-                            && (vT1.m_iCliServ == vT.m_iCliServ || vT.m_iCliServ==0)) 
+                            && (vT1.m_iCliServ == vT.m_iCliServ || vT.m_iCliServ==CConnessione.GER_FREE)) 
                         {
                             vT1.bChanged = false;
                             vT1.m_bTrace = vT.m_bTrace;
@@ -618,7 +618,7 @@ namespace IPCLib
 				FreeListe();
 				return SPXTCP_ErrorCode;
 			}
-            My_Processo = new CProcesso(strProc, 0);
+            My_Processo = new CProcesso(strProc, CConnessione.PROTO_TCP);
 			ListaProcessi.Add(My_Processo);
 			// The ROUTER mail-box must exist before ReadConfig, since ReceiveData reads from it
 			// first.
@@ -1040,7 +1040,7 @@ namespace IPCLib
 				for (int iC=0; !bFound && iC < ListaConnessioni.Count; iC++)
 				{
 					vC = (CConnessione)ListaConnessioni[iC];
-					if (vC.m_strAlias == strAppo && vC.m_iProto == 0)
+					if (vC.m_strAlias == strAppo && vC.m_iProto == CConnessione.PROTO_TCP)
 					{
 						bFound=true;
 					}

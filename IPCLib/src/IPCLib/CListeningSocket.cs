@@ -134,8 +134,8 @@ namespace IPCLib
 			{
 				CConnessione ConnAttiva = m_Conn.ipc.ListaConnessioni[iConnessioneRemota];
 
-				if(	ConnAttiva.Type == 1 &&
-					ConnAttiva.m_iProto == 0)
+				if(	ConnAttiva.Type == CConnessione.CON_Server &&
+					ConnAttiva.m_iProto == CConnessione.PROTO_TCP)
 				{
 					// An exact address whose port lies in the 20-port window wins at once, e.g.
 					// base 5000 accepts peer ports 5000 to 5019.
