@@ -427,7 +427,7 @@ namespace IPCLib
             CFileIni appiLocal = new CFileIni(".\\processi.ini");
 			for (int vC=0; vC<ListaProcessi.Count; vC++)
 			{
-				CProcesso vProc = (CProcesso)ListaProcessi[vC];
+				CProcesso vProc = ListaProcessi[vC];
                 if (vProc.m_strNome != My_Processo.m_strNome || vProc.m_strWorkStation == "UNKNOWN")
                 {
                     string strDati = appiLocal.IniReadValue("PROCESSI", vProc.m_strNome);
@@ -493,7 +493,7 @@ namespace IPCLib
         {
             for (int i = 1; i < ListaProcessi.Count; i++)
             {
-                CProcesso p = (CProcesso)ListaProcessi[i];
+                CProcesso p = ListaProcessi[i];
                 if (p.bChanged)
                 {
                     if (p.conn != null)
@@ -893,7 +893,7 @@ namespace IPCLib
                 }
                 for (int vC = 0; vC < ListaConnessioni.Count; vC++)
                 {
-                    CConnessione vConn = (CConnessione)ListaConnessioni[vC];
+                    CConnessione vConn = ListaConnessioni[vC];
                     vConn.Status = CConnessione.CON_ToClose;
                     vConn.ChiudiSocket();
                 }
@@ -929,7 +929,7 @@ namespace IPCLib
                 }
                 for (int vC = 0; vC < ListaConnessioni.Count; vC++)
                 {
-                    CConnessione vConn = (CConnessione)ListaConnessioni[vC];
+                    CConnessione vConn = ListaConnessioni[vC];
                     vConn.Check();
                     vConn.MMShifta();
                 }
@@ -1039,7 +1039,7 @@ namespace IPCLib
 				strAppo = strAppo.TrimEnd('\0');//cut the \x00 characters at the end
 				for (int iC=0; !bFound && iC < ListaConnessioni.Count; iC++)
 				{
-					vC = (CConnessione)ListaConnessioni[iC];
+					vC = ListaConnessioni[iC];
 					if (vC.m_strAlias == strAppo && vC.m_iProto == CConnessione.PROTO_TCP)
 					{
 						bFound=true;
@@ -1154,7 +1154,7 @@ namespace IPCLib
 			}
             for (int i = 0; i < ListaConnessioni.Count; i++)
             {
-                CConnessione vC = (CConnessione)this.ListaConnessioni[i];
+                CConnessione vC = this.ListaConnessioni[i];
                 if (vC.m_bNaked && (strSender == "" || vC.m_strAlias == strSender))
                 {
                     if (vC.m_nRecv > 0)
@@ -1202,7 +1202,7 @@ namespace IPCLib
             {
                 for (int iC = 0; iC < ListaConnessioni.Count; iC++)
                 {
-                    CConnessione vC = (CConnessione)ListaConnessioni[iC];
+                    CConnessione vC = ListaConnessioni[iC];
                     char status = vC.Status;
                     if (status == CConnessione.CON_OK)
                     {
@@ -1271,7 +1271,7 @@ namespace IPCLib
             int iRet = -1;
             for (int vC = 0; vC < ListaConnessioni.Count; vC++)
             {
-                CConnessione vConn = (CConnessione)ListaConnessioni[vC];
+                CConnessione vConn = ListaConnessioni[vC];
                 if (vConn.m_strAlias == strAlias)
                 {
                     char status = vConn.Status;
@@ -1294,7 +1294,7 @@ namespace IPCLib
             char vRet = 'N';
             for (int vC = 0; vC < ListaConnessioni.Count && vRet=='N'; vC++)
             {
-                CConnessione vConn = (CConnessione)ListaConnessioni[vC];
+                CConnessione vConn = ListaConnessioni[vC];
                 if (vConn.m_strAlias == strAlias)
                 {
                     vRet = vConn.Status;
@@ -1343,7 +1343,7 @@ namespace IPCLib
             int iRet = -1;
 			for (int vC=0; vC < ListaConnessioni.Count; vC++)
 			{
-				CConnessione vConn = (CConnessione)ListaConnessioni[vC];
+				CConnessione vConn = ListaConnessioni[vC];
 				if( vConn.m_strAlias == strAlias)
 				{
 					vConn.Status = CConnessione.CON_Error ;
