@@ -830,42 +830,30 @@ namespace IPCLib
                 }
                 if (iEnableTraceFile > 0)
                 {
-                    bool lockWasTaken = false;
-                    string temp = null;
-                    try
+                    // The trace file name is used as the lock, so writers only serialise if
+                    // they hold the same string instance.
+                    lock (strTraceFile)
                     {
-                        // The trace file name is used as the lock, so writers only serialise if
-                        // they hold the same string instance.
-                        Monitor.Enter(temp = strTraceFile, ref lockWasTaken);
+                        const int maxSize = 1000000;
+                        FileInfo vF = new FileInfo(strTraceFile);
+                        // Once the file passes 1,000,000 bytes it is moved to .bak, replacing
+                        // any older .bak. The date header line is then written at the top of
+                        // the new file.
+                        if (vF.Exists && vF.Length > maxSize)
                         {
-                            const int maxSize = 1000000;
-                            FileInfo vF = new FileInfo(strTraceFile);
-                            // Once the file passes 1,000,000 bytes it is moved to .bak, replacing
-                            // any older .bak. The date header line is then written at the top of
-                            // the new file.
-                            if (vF.Exists && vF.Length > maxSize)
-                            {
-                                string strBak = strTraceFile + ".bak";
-                                File.Delete(strBak);
-                                File.Move(strTraceFile, strBak);
-                            }
-                            TextWriter tr = new StreamWriter(strTraceFile, true);
-                            // vF still holds the size from before the move, so this condition is
-                            // true both for a brand-new file and right after a rotation.
-                            if (!vF.Exists || vF.Length > maxSize)
-                            {
-                                tr.WriteLine(now.ToString("yyyy-MM-dd"));
-                            }
-                            tr.WriteLine(sLog);
-                            tr.Close();
+                            string strBak = strTraceFile + ".bak";
+                            File.Delete(strBak);
+                            File.Move(strTraceFile, strBak);
                         }
-                    }
-                    finally
-                    {
-                        if (lockWasTaken)
+                        TextWriter tr = new StreamWriter(strTraceFile, true);
+                        // vF still holds the size from before the move, so this condition is
+                        // true both for a brand-new file and right after a rotation.
+                        if (!vF.Exists || vF.Length > maxSize)
                         {
-                            Monitor.Exit(temp);
+                            tr.WriteLine(now.ToString("yyyy-MM-dd"));
                         }
+                        tr.WriteLine(sLog);
+                        tr.Close();
                     }
                 }
 			}
@@ -1159,27 +1147,15 @@ namespace IPCLib
                 {
                     if (vC.m_nRecv > 0)
                     {
-                        bool lockWasTaken = false;
-                        byte[] temp = null;
-                        try
+                        // The lock is taken on the current receive buffer, and that buffer is
+                        // then swapped for a new one. The caller keeps the old array, and the
+                        // receive side will see a fresh, empty buffer.
+                        lock (vC.m_vRecv)
                         {
-                            // The lock is taken on the current receive buffer, and that buffer is
-                            // then swapped for a new one. The caller keeps the old array, and the
-                            // receive side will see a fresh, empty buffer.
-                            Monitor.Enter(temp = vC.m_vRecv, ref lockWasTaken);
-                            {
-                                iRet = vC.m_nRecv;
-                                pRet = vC.m_vRecv;
-                                vC.m_nRecv = 0;
-                                vC.m_vRecv = new byte[m_bufferSize];
-                            }
-                        }
-                        finally
-                        {
-                            if (lockWasTaken)
-                            {
-                                Monitor.Exit(temp);
-                            }
+                            iRet = vC.m_nRecv;
+                            pRet = vC.m_vRecv;
+                            vC.m_nRecv = 0;
+                            vC.m_vRecv = new byte[m_bufferSize];
                         }
                         break;
                     }
