@@ -1058,7 +1058,7 @@ namespace IPCLib
                 if (m_Conn.ipc.bNoDelay)
                 {
                     sV = "NoDelay";
-                    m_Socket.SetSocketOption(SocketOptionLevel.Tcp, SocketOptionName.Debug, 1);
+                    m_Socket.SetSocketOption(SocketOptionLevel.Tcp, SocketOptionName.NoDelay, 1);
                 }
             }
 
