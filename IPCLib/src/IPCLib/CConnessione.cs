@@ -292,14 +292,14 @@ namespace IPCLib
                                 byte[] pMess = new byte[this.CharAttesi];
 
                                 // quanti dati e quali?
-                                int ioken = this.CharAttesi;  // lunghezza messaggio
-                                int stai_recv;              // indice da cui partono i dati
+                                int iLen = this.CharAttesi;  // lunghezza messaggio
+                                int iInizioDati;              // indice da cui partono i dati
 
                                 if (this.m_vRecv[1] < 32)
                                 {
                                     // il mittente è anonimo, deve ricevere i msg del peer connesso (Router)
                                     strDestinatario = "ROUTER";     // così il D_Type sarà GER_FREE
-                                    stai_recv = 2;                  // qui ci sono i dati
+                                    iInizioDati = 2;                  // qui ci sono i dati
                                 }
                                 else
                                 {
@@ -326,23 +326,23 @@ namespace IPCLib
 
                                     strDestinatario = tempStr.Trim(new char[] { '\0' });
 
-                                    stai_recv = 1 + iDelta;   // qui ci sono i dati
+                                    iInizioDati = 1 + iDelta;   // qui ci sono i dati
 
                                 }
 
                                 // ora rimettiamo a posto i parametri
                                 // lunghezza consistente con ricezione
                                 int l;
-                                if (ioken > stai_recv)
+                                if (iLen > iInizioDati)
                                 {
-                                    for (l = 0; stai_recv + l < ioken; l++)
+                                    for (l = 0; iInizioDati + l < iLen; l++)
                                     {
-                                        pMess[l] = this.m_vRecv[stai_recv + l];
+                                        pMess[l] = this.m_vRecv[iInizioDati + l];
                                     }
 
                                     if (iEtx != -1)
                                     {
-                                        if (ioken > 2 && this.m_vRecv[ioken - 1] != iEtx)
+                                        if (iLen > 2 && this.m_vRecv[iLen - 1] != iEtx)
                                         {                                   // se non c'è continua a cercarlo
                                             int iEtxStart = i;
                                             for (; (i < bytesRead) && (buffer[i] != iEtx); i++) ;
@@ -351,16 +351,16 @@ namespace IPCLib
                                             ipc.Trace((i - iEtxStart).ToString() + " B discarded waiting for terminator byte ETX", this);
                                             if (i == bytesRead) { R++; break; }
                                         }
-                                        ioken--;
+                                        iLen--;
                                     }
 
-                                    if (ioken > stai_recv)
+                                    if (iLen > iInizioDati)
                                     {
                                         int iMBmittente = ipc.Postino.Chi_MAIL(strDestinatario);
                                         if (iMBmittente >= 0)
                                         {
                                             // lo spidio sulla mailbox
-                                            int iRC = ipc.Postino.Invio_MAIL(iMBmittente, ioken - stai_recv, pMess);
+                                            int iRC = ipc.Postino.Invio_MAIL(iMBmittente, iLen - iInizioDati, pMess);
 
                                             if (iRC >= 0)
                                             {
