@@ -292,14 +292,14 @@ namespace IPCLib
                                 byte[] pMess = new byte[this.CharAttesi];
 
                                 // quanti dati e quali?
-                                int ioken = this.CharAttesi;  // lunghezza messaggio
-                                int stai_recv;              // indice da cui partono i dati
+                                int iLen = this.CharAttesi;  // lunghezza messaggio
+                                int iInizioDati;              // indice da cui partono i dati
 
                                 if (this.m_vRecv[1] < 32)
                                 {
                                     // il mittente è anonimo, deve ricevere i msg del peer connesso (Router)
                                     strDestinatario = "ROUTER";     // così il D_Type sarà GER_FREE
-                                    stai_recv = 2;                  // qui ci sono i dati
+                                    iInizioDati = 2;                  // qui ci sono i dati
                                 }
                                 else
                                 {
@@ -326,23 +326,23 @@ namespace IPCLib
 
                                     strDestinatario = tempStr.Trim(new char[] { '\0' });
 
-                                    stai_recv = 1 + iDelta;   // qui ci sono i dati
+                                    iInizioDati = 1 + iDelta;   // qui ci sono i dati
 
                                 }
 
                                 // ora rimettiamo a posto i parametri
                                 // lunghezza consistente con ricezione
                                 int l;
-                                if (ioken > stai_recv)
+                                if (iLen > iInizioDati)
                                 {
-                                    for (l = 0; stai_recv + l < ioken; l++)
+                                    for (l = 0; iInizioDati + l < iLen; l++)
                                     {
-                                        pMess[l] = this.m_vRecv[stai_recv + l];
+                                        pMess[l] = this.m_vRecv[iInizioDati + l];
                                     }
 
                                     if (iEtx != -1)
                                     {
-                                        if (ioken > 2 && this.m_vRecv[ioken - 1] != iEtx)
+                                        if (iLen > 2 && this.m_vRecv[iLen - 1] != iEtx)
                                         {                                   // se non c'è continua a cercarlo
                                             int iEtxStart = i;
                                             for (; (i < bytesRead) && (buffer[i] != iEtx); i++) ;
@@ -351,16 +351,16 @@ namespace IPCLib
                                             ipc.Trace((i - iEtxStart).ToString() + " B discarded waiting for terminator byte ETX", this);
                                             if (i == bytesRead) { R++; break; }
                                         }
-                                        ioken--;
+                                        iLen--;
                                     }
 
-                                    if (ioken > stai_recv)
+                                    if (iLen > iInizioDati)
                                     {
                                         int iMBmittente = ipc.Postino.Chi_MAIL(strDestinatario);
                                         if (iMBmittente >= 0)
                                         {
                                             // lo spidio sulla mailbox
-                                            int iRC = ipc.Postino.Invio_MAIL(iMBmittente, ioken - stai_recv, pMess);
+                                            int iRC = ipc.Postino.Invio_MAIL(iMBmittente, iLen - iInizioDati, pMess);
 
                                             if (iRC >= 0)
                                             {
@@ -416,7 +416,7 @@ namespace IPCLib
             }
             catch (Exception ex)
             {
-                ipc.SPXTCP_ErrorCode = 1202;
+                ipc.SPXTCP_ErrorCode = (int)CErrorsTcp.etcpSendError;
                 ipc.Trace("SendMessage error: " + ex.ToString(), this);
                 Status = CConnessione.CON_Error;
             }
@@ -644,7 +644,7 @@ namespace IPCLib
                         if (!bRC)
                         {
                             ipc.Trace("CheckListen init Error", this);
-                            ipc.SPXTCP_ErrorCode = 1002;
+                            ipc.SPXTCP_ErrorCode = (int)CErrorsTcp.etcpSocket;
                             return;
                         }
 
@@ -791,7 +791,7 @@ namespace IPCLib
                             cs.m_Socket.Close();
                             ipc.ReleasePort(cs.m_iMiaPorta);
                             ipc.Trace("CheckClient init error", this);
-                            ipc.SPXTCP_ErrorCode = 1002;
+                            ipc.SPXTCP_ErrorCode = (int)CErrorsTcp.etcpSocket;
                             return;
                         }
 
@@ -1058,7 +1058,7 @@ namespace IPCLib
                 if (m_Conn.ipc.bNoDelay)
                 {
                     sV = "NoDelay";
-                    m_Socket.SetSocketOption(SocketOptionLevel.Tcp, SocketOptionName.Debug, 1);
+                    m_Socket.SetSocketOption(SocketOptionLevel.Tcp, SocketOptionName.NoDelay, 1);
                 }
             }
 
@@ -1134,7 +1134,7 @@ namespace IPCLib
             }
             catch (Exception ex)
             {
-                m_Conn.ipc.SPXTCP_ErrorCode = 1140;
+                m_Conn.ipc.SPXTCP_ErrorCode = (int)CErrorsTcp.etcpConnError;
                 m_Conn.ipc.Trace("CClientSocket::Connect: " + ex.ToString(), m_Conn);
                 ToReturn = false;
             }
@@ -1160,7 +1160,7 @@ namespace IPCLib
             }
             catch (Exception ex)
             {
-                m_Conn.ipc.SPXTCP_ErrorCode = 1010;
+                m_Conn.ipc.SPXTCP_ErrorCode = (int)CErrorsTcp.etcpConnect;
                 m_Conn.ipc.Trace("CClientSocket::OnConnect failed: " + ex.ToString(), m_Conn);
                 m_Conn.Status = CConnessione.CON_Error;
             }

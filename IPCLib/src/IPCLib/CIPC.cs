@@ -207,20 +207,20 @@ namespace IPCLib
                     // accepted above. UDP starts in mode 5, TCP in mode 0. Options free, server,
                     // client and temp set the mode to 0, 1, 2 and 3.
                     int iProto = 3;
-                    int iCliServ = 0;
+                    int iCliServ = CConnessione.GER_FREE;
                     bool bCheckPortaPeer = true;
                     if (proto == "TCP")
                     {
-                        iProto = 0;
+                        iProto = CConnessione.PROTO_TCP;
                     }
                     else if (proto == "UDP")
                     {
-                        iProto = 1;
+                        iProto = CConnessione.PROTO_UDP;
                         iCliServ = 5;
                     }
                     else if (proto == "TCP5T")
                     {
-                        iProto = 0;
+                        iProto = CConnessione.PROTO_TCP;
                         bCheckPortaPeer = false;
                     }
 
@@ -233,19 +233,19 @@ namespace IPCLib
                         String sPart = parts[iPart].TrimStart().ToLower();
                         if (sPart == "free" )
                         {
-                            vT.m_iCliServ = 0;
+                            vT.m_iCliServ = CConnessione.GER_FREE;
                         }
                         if (sPart == "client") 
                         {
-                            vT.m_iCliServ = 2; 
+                            vT.m_iCliServ = CConnessione.GER_CLIENT; 
                         }
                         if (sPart == "server") 
                         {
-                            vT.m_iCliServ = 1; 
+                            vT.m_iCliServ = CConnessione.GER_SERVER; 
                         }
                         if (sPart == "temp")
                         {
-                            vT.m_iCliServ = 3;
+                            vT.m_iCliServ = CConnessione.GER_TEMP;
                         }
                         if (sPart == "naked") 
                         {
@@ -333,7 +333,7 @@ namespace IPCLib
                         // and its mode matches, or the new mode is 0 (free). Otherwise it stays
                         // marked changed and is rebuilt.
                         if (vT1.m_iProto == vT.m_iProto && vT1.m_bNaked == vT.m_bNaked
-                            && (vT1.m_iCliServ == vT.m_iCliServ || vT.m_iCliServ==0)) 
+                            && (vT1.m_iCliServ == vT.m_iCliServ || vT.m_iCliServ==CConnessione.GER_FREE)) 
                         {
                             vT1.bChanged = false;
                             vT1.m_bTrace = vT.m_bTrace;
@@ -427,7 +427,7 @@ namespace IPCLib
             CFileIni appiLocal = new CFileIni(".\\processi.ini");
 			for (int vC=0; vC<ListaProcessi.Count; vC++)
 			{
-				CProcesso vProc = (CProcesso)ListaProcessi[vC];
+				CProcesso vProc = ListaProcessi[vC];
                 if (vProc.m_strNome != My_Processo.m_strNome || vProc.m_strWorkStation == "UNKNOWN")
                 {
                     string strDati = appiLocal.IniReadValue("PROCESSI", vProc.m_strNome);
@@ -440,7 +440,7 @@ namespace IPCLib
                     // branch below never runs. A missing own entry stops the loop with error 1014.
                     if (parts.Length < 2 && vProc == My_Processo)
                     {
-                        SPXTCP_ErrorCode = 1014;
+                        SPXTCP_ErrorCode = (int)CErrorsTcp.etcpAddrProcesso;
                         break;
                     }
                     if (parts.Length < 1)
@@ -493,7 +493,7 @@ namespace IPCLib
         {
             for (int i = 1; i < ListaProcessi.Count; i++)
             {
-                CProcesso p = (CProcesso)ListaProcessi[i];
+                CProcesso p = ListaProcessi[i];
                 if (p.bChanged)
                 {
                     if (p.conn != null)
@@ -534,7 +534,7 @@ namespace IPCLib
                         vProc.conn.m_iMail = Postino.Get_MAIL(mailName);
                         if (vProc.conn.m_iMail < 0)
                         {
-                            vRet = 1007;
+                            vRet = (int)CErrorsTcp.etcpMailBox;
                         }
                     }
                     Trace("add process " + vProc.conn.m_ipAddress.ToString() + ":" + vProc.conn.m_iPorta, vProc.conn);
@@ -618,7 +618,7 @@ namespace IPCLib
 				FreeListe();
 				return SPXTCP_ErrorCode;
 			}
-            My_Processo = new CProcesso(strProc, 0);
+            My_Processo = new CProcesso(strProc, CConnessione.PROTO_TCP);
 			ListaProcessi.Add(My_Processo);
 			// The ROUTER mail-box must exist before ReadConfig, since ReceiveData reads from it
 			// first.
@@ -652,7 +652,7 @@ namespace IPCLib
 				if (SPXTCP_ErrorCode == 0)
 				{
 					//ip a zero o errato o  non c'è neanche !
-					SPXTCP_ErrorCode=1015;
+					SPXTCP_ErrorCode=(int)CErrorsTcp.etcpMyIpError;
 				}	
 			}
 			if (SPXTCP_ErrorCode != 0)
@@ -830,42 +830,30 @@ namespace IPCLib
                 }
                 if (iEnableTraceFile > 0)
                 {
-                    bool lockWasTaken = false;
-                    string temp = null;
-                    try
+                    // The trace file name is used as the lock, so writers only serialise if
+                    // they hold the same string instance.
+                    lock (strTraceFile)
                     {
-                        // The trace file name is used as the lock, so writers only serialise if
-                        // they hold the same string instance.
-                        Monitor.Enter(temp = strTraceFile, ref lockWasTaken);
+                        const int maxSize = 1000000;
+                        FileInfo vF = new FileInfo(strTraceFile);
+                        // Once the file passes 1,000,000 bytes it is moved to .bak, replacing
+                        // any older .bak. The date header line is then written at the top of
+                        // the new file.
+                        if (vF.Exists && vF.Length > maxSize)
                         {
-                            const int maxSize = 1000000;
-                            FileInfo vF = new FileInfo(strTraceFile);
-                            // Once the file passes 1,000,000 bytes it is moved to .bak, replacing
-                            // any older .bak. The date header line is then written at the top of
-                            // the new file.
-                            if (vF.Exists && vF.Length > maxSize)
-                            {
-                                string strBak = strTraceFile + ".bak";
-                                File.Delete(strBak);
-                                File.Move(strTraceFile, strBak);
-                            }
-                            TextWriter tr = new StreamWriter(strTraceFile, true);
-                            // vF still holds the size from before the move, so this condition is
-                            // true both for a brand-new file and right after a rotation.
-                            if (!vF.Exists || vF.Length > maxSize)
-                            {
-                                tr.WriteLine(now.ToString("yyyy-MM-dd"));
-                            }
-                            tr.WriteLine(sLog);
-                            tr.Close();
+                            string strBak = strTraceFile + ".bak";
+                            File.Delete(strBak);
+                            File.Move(strTraceFile, strBak);
                         }
-                    }
-                    finally
-                    {
-                        if (lockWasTaken)
+                        TextWriter tr = new StreamWriter(strTraceFile, true);
+                        // vF still holds the size from before the move, so this condition is
+                        // true both for a brand-new file and right after a rotation.
+                        if (!vF.Exists || vF.Length > maxSize)
                         {
-                            Monitor.Exit(temp);
+                            tr.WriteLine(now.ToString("yyyy-MM-dd"));
                         }
+                        tr.WriteLine(sLog);
+                        tr.Close();
                     }
                 }
 			}
@@ -893,8 +881,8 @@ namespace IPCLib
                 }
                 for (int vC = 0; vC < ListaConnessioni.Count; vC++)
                 {
-                    CConnessione vConn = (CConnessione)ListaConnessioni[vC];
-                    vConn.Status = 'G';
+                    CConnessione vConn = ListaConnessioni[vC];
+                    vConn.Status = CConnessione.CON_ToClose;
                     vConn.ChiudiSocket();
                 }
                 FreeListe();
@@ -929,7 +917,7 @@ namespace IPCLib
                 }
                 for (int vC = 0; vC < ListaConnessioni.Count; vC++)
                 {
-                    CConnessione vConn = (CConnessione)ListaConnessioni[vC];
+                    CConnessione vConn = ListaConnessioni[vC];
                     vConn.Check();
                     vConn.MMShifta();
                 }
@@ -1039,8 +1027,8 @@ namespace IPCLib
 				strAppo = strAppo.TrimEnd('\0');//cut the \x00 characters at the end
 				for (int iC=0; !bFound && iC < ListaConnessioni.Count; iC++)
 				{
-					vC = (CConnessione)ListaConnessioni[iC];
-					if (vC.m_strAlias == strAppo && vC.m_iProto == 0)
+					vC = ListaConnessioni[iC];
+					if (vC.m_strAlias == strAppo && vC.m_iProto == CConnessione.PROTO_TCP)
 					{
 						bFound=true;
 					}
@@ -1050,7 +1038,7 @@ namespace IPCLib
 					Trace("Unknown destination process "+strAppo);
 					continue;
 				}
-				else if ( vC.Status != 'C' && vC.Status != 'w')
+				else if ( vC.Status != CConnessione.CON_OK && vC.Status != CConnessione.CON_Sending)
 				{
 					Trace("End Point not connected", vC);
 					continue;
@@ -1154,32 +1142,20 @@ namespace IPCLib
 			}
             for (int i = 0; i < ListaConnessioni.Count; i++)
             {
-                CConnessione vC = (CConnessione)this.ListaConnessioni[i];
+                CConnessione vC = this.ListaConnessioni[i];
                 if (vC.m_bNaked && (strSender == "" || vC.m_strAlias == strSender))
                 {
                     if (vC.m_nRecv > 0)
                     {
-                        bool lockWasTaken = false;
-                        byte[] temp = null;
-                        try
+                        // The lock is taken on the current receive buffer, and that buffer is
+                        // then swapped for a new one. The caller keeps the old array, and the
+                        // receive side will see a fresh, empty buffer.
+                        lock (vC.m_vRecv)
                         {
-                            // The lock is taken on the current receive buffer, and that buffer is
-                            // then swapped for a new one. The caller keeps the old array, and the
-                            // receive side will see a fresh, empty buffer.
-                            Monitor.Enter(temp = vC.m_vRecv, ref lockWasTaken);
-                            {
-                                iRet = vC.m_nRecv;
-                                pRet = vC.m_vRecv;
-                                vC.m_nRecv = 0;
-                                vC.m_vRecv = new byte[m_bufferSize];
-                            }
-                        }
-                        finally
-                        {
-                            if (lockWasTaken)
-                            {
-                                Monitor.Exit(temp);
-                            }
+                            iRet = vC.m_nRecv;
+                            pRet = vC.m_vRecv;
+                            vC.m_nRecv = 0;
+                            vC.m_vRecv = new byte[m_bufferSize];
                         }
                         break;
                     }
@@ -1202,13 +1178,13 @@ namespace IPCLib
             {
                 for (int iC = 0; iC < ListaConnessioni.Count; iC++)
                 {
-                    CConnessione vC = (CConnessione)ListaConnessioni[iC];
+                    CConnessione vC = ListaConnessioni[iC];
                     char status = vC.Status;
-                    if (status == 'C')
+                    if (status == CConnessione.CON_OK)
                     {
                         if (this.SendData(vMsg, len, vC.m_strAlias, strMail) >= 0) iRet++;
                     }
-                    else if (status == 'w')
+                    else if (status == CConnessione.CON_Sending)
                     {
                         if (this.SendData(vMsg, len, vC.m_strAlias, strMail) >= 0) iRet++;
                     }
@@ -1271,11 +1247,11 @@ namespace IPCLib
             int iRet = -1;
             for (int vC = 0; vC < ListaConnessioni.Count; vC++)
             {
-                CConnessione vConn = (CConnessione)ListaConnessioni[vC];
+                CConnessione vConn = ListaConnessioni[vC];
                 if (vConn.m_strAlias == strAlias)
                 {
                     char status = vConn.Status;
-                    if (status == 'C' || status == 'w')
+                    if (status == CConnessione.CON_OK || status == CConnessione.CON_Sending)
                     {
                         iRet = 1;
                         break;
@@ -1294,7 +1270,7 @@ namespace IPCLib
             char vRet = 'N';
             for (int vC = 0; vC < ListaConnessioni.Count && vRet=='N'; vC++)
             {
-                CConnessione vConn = (CConnessione)ListaConnessioni[vC];
+                CConnessione vConn = ListaConnessioni[vC];
                 if (vConn.m_strAlias == strAlias)
                 {
                     vRet = vConn.Status;
@@ -1323,7 +1299,7 @@ namespace IPCLib
             {
                 state.name = ListaConnessioni[iConn].m_strAlias;
                 char status = ListaConnessioni[iConn].Status;
-                if (status == 'C' || status == 'w')
+                if (status == CConnessione.CON_OK || status == CConnessione.CON_Sending)
                 {
                     state.state = 1;
                 }
@@ -1343,10 +1319,10 @@ namespace IPCLib
             int iRet = -1;
 			for (int vC=0; vC < ListaConnessioni.Count; vC++)
 			{
-				CConnessione vConn = (CConnessione)ListaConnessioni[vC];
+				CConnessione vConn = ListaConnessioni[vC];
 				if( vConn.m_strAlias == strAlias)
 				{
-					vConn.Status = 'z' ;
+					vConn.Status = CConnessione.CON_Error ;
                     iRet = 0;
 				}
 			}
